@@ -1,0 +1,55 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Text;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is static, so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class FirstFilesTests
+{
+	public FirstFilesTests()
+	{
+		Engine.Reset();
+	}
+
+	[Fact]
+	public void DetectLeaksCountsLiveObjectsAtMostOnceASecond()
+	{
+		GameObject go = new GameObject("debug");
+		go.AddComponent(typeof(DetectLeaks));
+		for (int i = 0; i < 70; i++) Engine.RunFrame();
+		Assert.Contains("GameObjects 1", Engine.GuiLabels[5]);
+		Assert.Contains("Components 2", Engine.GuiLabels[6]);
+
+		new GameObject("second");
+		Engine.RunFrame();
+		Assert.Contains("GameObjects 1", Engine.GuiLabels[5]);
+		for (int i = 0; i < 60; i++) Engine.RunFrame();
+		Assert.Contains("GameObjects 2", Engine.GuiLabels[5]);
+	}
+
+	[Fact]
+	public void AnalyticsLogReachesFlurryWithItsParameters()
+	{
+		FlurryAndroid.Events.Clear();
+		Analytics.Log(LogEvents.Level_Start, LogKeys.Level, "3", LogKeys.DeviceLanguage, "caller's value");
+
+		KeyValuePair<string, Dictionary<string, string>> logged = FlurryAndroid.Events[FlurryAndroid.Events.Count - 1];
+		Assert.Equal("Level_Start", logged.Key);
+		Assert.Equal("3", logged.Value["Level"]);
+		Assert.Equal(Application.systemLanguage.ToString(), logged.Value["DeviceLanguage"]);
+	}
+
+	[Fact]
+	public void PurchaseReplyDecodesPastAJunkFirstByte()
+	{
+		byte[] reply = Encoding.UTF8.GetBytes("\u00ef{\"status\":0,\"productId\":\"bbucks_1500\"}");
+		Hashtable ht = (Hashtable)QuameFen.JsonDecodeUTF8(reply);
+
+		Assert.Equal(0, QuameFen.GetField<int>(ht, "status"));
+		Assert.Equal("bbucks_1500", QuameFen.GetField<string>(ht, "productId"));
+		Assert.Null(QuameFen.GetField<string>(ht, "orderId"));
+	}
+}
