@@ -303,8 +303,8 @@ public class Baddie  {
 		switch(baddieType)
 		{
 			case BaddieType.mtnSnake: main.gameAudio.PlaySound(SoundFX.snakeAttack); break;
-			case BaddieType.mtnKnight: main.gameAudio.PlaySound((SoundFX)Random.Range((int)SoundFX.mtnKnightAttack1, (int)SoundFX.mtnKnightAttack3)); break;
-			case BaddieType.mtnKnightBig: main.gameAudio.PlaySound((SoundFX)Random.Range((int)SoundFX.mtnKnightAttack1, (int)SoundFX.mtnKnightAttack3)); break;
+			case BaddieType.mtnKnight: main.gameAudio.PlaySound((SoundFX)Random.Range((int)SoundFX.grunt1, (int)SoundFX.grunt3)); break;
+			case BaddieType.mtnKnightBig: main.gameAudio.PlaySound((SoundFX)Random.Range((int)SoundFX.grunt1, (int)SoundFX.grunt3)); break;
 			case BaddieType.mtnHunchy: main.gameAudio.PlaySound(SoundFX.spearThrow); break;
 			case BaddieType.mtnBatty: main.gameAudio.PlaySound(SoundFX.spearThrow); break;
 				
@@ -339,7 +339,7 @@ public class Baddie  {
 			case BaddieType.mtnHunchy: 
 			case BaddieType.mtnKnightBig: 
 				// The int Random.Range excludes its upper bound, so +1 lets Hurt3 be picked too.
-				main.gameAudio.PlaySound((SoundFX)Random.Range((int)SoundFX.mtnKnightHurt1, (int)SoundFX.mtnKnightHurt3+1), .5f); 
+				main.gameAudio.PlaySound((SoundFX)Random.Range((int)SoundFX.grunt1, (int)SoundFX.grunt3+1), .5f); 
 				break;
 			case BaddieType.mtnSnake: main.gameAudio.PlaySound(SoundFX.snakeHit); break;
 			case BaddieType.mtnBatty: main.gameAudio.PlaySound(SoundFX.battyHit); break;
@@ -350,7 +350,7 @@ public class Baddie  {
 				main.gameAudio.PlaySound(SoundFX.dnSandChickHurt); 
 				break;
 			case BaddieType.dnMummy: main.gameAudio.PlaySound(SoundFX.dnMummyHurt); break;
-			case BaddieType.dnVulture: main.gameAudio.PlaySound((SoundFX)Random.Range((int)SoundFX.dnVultureHurt1, (int)SoundFX.dnVultureHurt3)); break;
+			case BaddieType.dnVulture: main.gameAudio.PlaySound((SoundFX)Random.Range((int)SoundFX.dnVultureHurt, (int)SoundFX.dnVultureHurt2+1)); break;
 			case BaddieType.dnDusty: main.gameAudio.PlaySound(SoundFX.dnDustyHurt); break;
 
 			case BaddieType.iceSnowman:
@@ -1547,16 +1547,16 @@ public class Baddie  {
 
 		// periodically go in and out of ground
 		iRand = Random.Range(1, 50);
-		// A 1 in 49 chance per walk step to surface, or to go under while in the dead state.
+		// A 1 in 49 chance per walk step to surface, or to go under while rolling.
 		if (iRand == 1) // 1 in 49
 		{
-			if (bossState == BossState.inGround || bossState == BossState.dead) // attack/rolling happens when emerging back out to surface
+			if (bossState == BossState.inGround || bossState == BossState.rolling) // attack/rolling happens when emerging back out to surface
 			{
 				main.StartCoroutine(rvRockyInOutGroundCR());
 			}
 		}
 
-		if (bossState == BossState.rolling || bossState == BossState.dead)
+		if (bossState == BossState.rolling)
 		{
 			xPos = soBaddie.trnMain.position.x + -(walkSpeed / walkFPS);
 			// While rolling, Rocky walks left to x 200, then the in/out coroutine is started.
@@ -1608,7 +1608,7 @@ public class Baddie  {
 		}
 
 		// or go back in
-		else if (bossState == BossState.dead)
+		else if (bossState == BossState.rolling)
 		{
 			main.gameAudio.PlaySound(SoundFX.rvRockyEmerge);
 			bossState = BossState.emergingGround;

@@ -78,9 +78,9 @@ public class ShootArrow
 			main.pandaMonium = true;
 			
 			// Pandamonium takes on the current arrow type, falling back to pandamonium only for
-			// singleshot.
+			// the normal arrow.
 			atType = main.arrowType;
-			if(atType == ArrowType.singleshot)
+			if(atType == ArrowType.normal)
 				atType = ArrowType.pandamonium;
 		
 			arrows = main.gameLevel.iPandamaniaArrows;

@@ -133,10 +133,16 @@ public static class IAP {
 		GoogleIABManager.BillingSupported();
 	}
 
+	// The store lists the asked products; the player owns none of them.
 	public static void requestProductData(string[] iosProductIdentifiers, string[] androidSkus, Action<List<IAPProduct>> completionHandler) {
-		Debug.Log("[billing stand-in] query inventory (" + string.Join(", ", androidSkus ?? new string[0]) + "): no products, nothing owned");
-		GoogleIABManager.QueryInventorySucceeded(new List<GooglePurchase>(), new List<GoogleSkuInfo>(),
-			() => completionHandler?.Invoke(new List<IAPProduct>()));
+		Debug.Log("[billing stand-in] query inventory (" + string.Join(", ", androidSkus ?? new string[0]) + "): nothing owned");
+		List<GoogleSkuInfo> skus = new List<GoogleSkuInfo>();
+		List<IAPProduct> products = new List<IAPProduct>();
+		foreach (string sku in androidSkus ?? new string[0]) {
+			skus.Add(new GoogleSkuInfo { productId = sku });
+			products.Add(new IAPProduct { productId = sku });
+		}
+		GoogleIABManager.QueryInventorySucceeded(new List<GooglePurchase>(), skus, () => completionHandler?.Invoke(products));
 	}
 
 	public static void purchaseConsumableProduct(string productId, Action<bool> completionHandler) {
