@@ -811,7 +811,7 @@ public class Main : MonoBehaviour
 	
 	/// <summary>
 	/// Timer from GameLevel.InvokeStart: removes spent arrows and dead baddies, and ends the level
-	/// once its queue and the field are empty. The level's timers stop when it ends either way.
+	/// once its queue and the field are empty. When it ends either way, its arrows go and its timers stop.
 	/// </summary>
 	void LevelCleanup()
 	{
@@ -831,8 +831,8 @@ public class Main : MonoBehaviour
 		}
 		if(gameLevel.levelEnd)
 		{
+			ArrowsClear();
 			CancelInvoke("BaddiesAdd");
-			CancelInvoke("LevelCleanup");
 			CancelInvoke("UpdateClouds");
 		}
 	}

@@ -225,11 +225,12 @@ namespace UnityEngine
 		RGBA32 = 4
 	}
 
-	// Readable pixels, opaque white until set. The storage is made at the first SetPixel, so the
-	// many 1024x1024 placeholders cost nothing.
+	// Readable pixels, one opaque colour until set. The art is missing, so the blank is the colour
+	// the baddie code reads as a body hit (255,0,0): an arrow in a baddie's rect hits it. The
+	// storage is made at the first SetPixel, so the many 1024x1024 placeholders cost nothing.
 	public class Texture2D : Texture
 	{
-		static readonly Color32 White = new Color32(255, 255, 255, 255);
+		static readonly Color32 BlankColour = new Color32(255, 0, 0, 255);
 		Color32[] pixels;
 
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
@@ -242,7 +243,7 @@ namespace UnityEngine
 		// Coordinates outside the texture clamp to its edge.
 		public Color GetPixel(int x, int y)
 		{
-			return pixels == null ? (Color)White : (Color)pixels[Index(x, y)];
+			return pixels == null ? (Color)BlankColour : (Color)pixels[Index(x, y)];
 		}
 
 		public void SetPixel(int x, int y, Color color)
@@ -275,7 +276,7 @@ namespace UnityEngine
 		Color32[] Blank()
 		{
 			Color32[] blank = new Color32[textureWidth * textureHeight];
-			Array.Fill(blank, White);
+			Array.Fill(blank, BlankColour);
 			return blank;
 		}
 	}
