@@ -9,13 +9,29 @@ public class GameDriver
 {
 	public Main main;
 
+	string folder;
+
 	public GameDriver()
 	{
-		Engine.Reset();
-		string folder = Path.Combine(Path.GetTempPath(), "game-tests-" + System.Guid.NewGuid().ToString("N"));
+		folder = Path.Combine(Path.GetTempPath(), "game-tests-" + System.Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(folder);
+		Restart();
+	}
+
+	/// <summary>
+	/// Ends the program and starts it again on the same save file.
+	/// </summary>
+	public void Restart()
+	{
+		Engine.Reset();
 		PlayerPrefs.FilePath = folder;
 		main = Host.StartGame();
+		Wait(3);
+	}
+
+	public bool Says(string text)
+	{
+		return Engine.GuiLabels.Any(label => label.EndsWith(" " + text));
 	}
 
 	public void Wait(float seconds)

@@ -46,7 +46,6 @@ public class LevelOneTests
 	public void NewGamePlaysLevelOneToItsScoreAndSavesIt()
 	{
 		GameDriver game = new GameDriver();
-		game.Wait(3);
 		game.Tap(361, 168);
 		for (int i = 0; i < 12 && game.main.gameLevel.level == 0; i++)
 		{

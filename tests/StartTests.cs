@@ -6,7 +6,6 @@ public class StartTests
 	public void GameStartsOnTheTitleMenuAndOptionsShowsTheSocialButtons()
 	{
 		GameDriver game = new GameDriver();
-		game.Wait(3);
 		Assert.Equal(MouseState.menuScreen, game.main.mouseState);
 		Assert.True(game.Shows("btnNewGame"));
 		Assert.False(game.Shows("btnFB"));
