@@ -29,6 +29,31 @@ public class GameDriver
 		Wait(3);
 	}
 
+	/// <summary>
+	/// Writes the save keys, restarts, and continues that save on its map (New Game, then No).
+	/// </summary>
+	public void ContinueSave(params (string key, int value)[] save)
+	{
+		foreach ((string key, int value) in save) main.PlayerPrefsCrypt_SetInt(key, value);
+		Restart();
+		Tap(361, 168);
+		Wait(1);
+		Xunit.Assert.Equal(AlertState.confirmNewGame, main.alertState);
+		Tap(310, 105);
+		Wait(4);
+	}
+
+	/// <summary>
+	/// On the mountains map with level 3 beaten, opens level 4's card and goes.
+	/// </summary>
+	public void GoToLevelFour()
+	{
+		Tap(170, 146);
+		Wait(2);
+		Tap(333, 124);
+		Wait(3);
+	}
+
 	public bool Says(string text)
 	{
 		return Engine.GuiLabels.Any(label => label.EndsWith(" " + text));

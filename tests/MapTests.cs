@@ -9,16 +9,7 @@ public class MapTests
 	static GameDriver ContinueSavedGame()
 	{
 		GameDriver game = new GameDriver();
-		game.main.PlayerPrefsCrypt_SetInt("1highestLevel", 3);
-		game.main.PlayerPrefsCrypt_SetInt("bullseyeBucks", 700);
-		game.main.PlayerPrefsCrypt_SetInt("1hearts", 2);
-		game.main.PlayerPrefsCrypt_SetInt("1fireLevel", 1);
-		game.Restart();
-		game.Tap(361, 168);
-		game.Wait(1);
-		Assert.True(game.Says("Start a new game? Choose No to continue your saved game."));
-		game.Tap(310, 105);
-		game.Wait(4);
+		game.ContinueSave(("1highestLevel", 3), ("bullseyeBucks", 700), ("1hearts", 2), ("1fireLevel", 1));
 		return game;
 	}
 
