@@ -1547,19 +1547,19 @@ public class Baddie  {
 
 		// periodically go in and out of ground
 		iRand = Random.Range(1, 50);
-		// A 1 in 49 chance per walk step to surface, or to go under while rolling.
+		// A 1 in 49 chance per walk step to surface, or to go under once a boulder is done.
 		if (iRand == 1) // 1 in 49
 		{
-			if (bossState == BossState.inGround || bossState == BossState.rolling) // attack/rolling happens when emerging back out to surface
+			if (bossState == BossState.inGround || bossState == BossState.done) // attack/rolling happens when emerging back out to surface
 			{
 				main.StartCoroutine(rvRockyInOutGroundCR());
 			}
 		}
 
-		if (bossState == BossState.rolling)
+		if (bossState == BossState.rolling || bossState == BossState.done)
 		{
 			xPos = soBaddie.trnMain.position.x + -(walkSpeed / walkFPS);
-			// While rolling, Rocky walks left to x 200, then the in/out coroutine is started.
+			// While rolling and after a boulder, Rocky walks left to x 200, then the in/out coroutine is started.
 			if(soBaddie.trnMain.position.x > 200)
 			{
 				soBaddie.MoveXYInt(f.Int(xPos), GetGroundHeight(f.Int(xPos), soBaddie), true);
@@ -1608,7 +1608,7 @@ public class Baddie  {
 		}
 
 		// or go back in
-		else if (bossState == BossState.rolling)
+		else if (bossState == BossState.done)
 		{
 			main.gameAudio.PlaySound(SoundFX.rvRockyEmerge);
 			bossState = BossState.emergingGround;

@@ -1809,6 +1809,8 @@ public class GameLevel
     /// </summary>
     public void BaddiesLoad()
     {
+        // A queue left by an earlier load (a continued save, a death or a quit) is dropped.
+        baddieQueue.Clear();
         x = 0;
         baseLevel = 8;
 

@@ -433,6 +433,7 @@ public class Main : MonoBehaviour
 		{
 			PlayerPrefsCrypt_SetInt(slot + key, 0);
 		}
+		if(Owns_EveryUpgrade) IAP_Bought_EveryUpgrade(true);
 		LoadSaveData();
 		gameLevel.level = 0;
 		loadingScreen.Show(LoadItem.level, "Loading...");
@@ -784,7 +785,10 @@ public class Main : MonoBehaviour
 	{
 		while(arrowList.Count > 0)
 		{
-			((ArrowShot)arrowList[arrowList.Count - 1]).Destroy();
+			// Marked removed first, so a baddie still holding the arrow drops it.
+			ArrowShot arrowShot = (ArrowShot)arrowList[arrowList.Count - 1];
+			arrowShot.bRemove = true;
+			arrowShot.Destroy();
 		}
 		if(bStop)
 		{
@@ -925,15 +929,27 @@ public class Main : MonoBehaviour
 		case "unlimited_hearts": IAP_Bought_UnlimitedHearts(true); break;
 		case "every_upgrade": IAP_Bought_EveryUpgrade(true); break;
 		}
-		bAdsEnabled = false;
-		PlayerPrefsCrypt_SetInt("adsEnabled", 0);
+		// Any bucks pack also removes the level ads.
+		if(sku.StartsWith("bbucks_"))
+		{
+			bAdsEnabled = false;
+			PlayerPrefsCrypt_SetInt("adsEnabled", 0);
+		}
 		Flurry_Log("IAP_PurchaseSuccess", sku);
 	}
 	
+	/// <summary>
+	/// Unlimited hearts keeps at least one heart, which HeartUse then uses without spending.
+	/// </summary>
 	public void IAP_Bought_UnlimitedHearts(bool bOwns)
 	{
 		Owns_UnlimitedHearts = bOwns;
 		PlayerPrefsCrypt_SetInt("ownsUnlimitedHearts", bOwns ? 1 : 0);
+		if(bOwns && hearts < 1)
+		{
+			hearts = 1;
+			PlayerPrefsCrypt_SetInt(slot + "hearts", hearts);
+		}
 	}
 	
 	/// <summary>
@@ -946,7 +962,7 @@ public class Main : MonoBehaviour
 		if(!bOwns) return;
 		foreach(string key in new string[] { "normalLevel", "fireLevel", "frostLevel", "lightningLevel", "volleyLevel", "TowerLevelMtn", "TowerLevelDunes", "TowerLevelIce", "TowerLevelRv", "TowerLevelLava" })
 		{
-			PlayerPrefsCrypt_SetInt(slot + key, 5);
+			PlayerPrefsCrypt_SetInt(slot + key, key.StartsWith("Tower") ? 3 : 6);
 		}
 		LoadSaveData();
 	}
@@ -1004,11 +1020,11 @@ public class Main : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Asks for a rating after a boss level, once.
+	/// Asks for a rating after a boss level, or at once when bShow, until it has been answered.
 	/// </summary>
 	public void AppRaterUpdate(bool bossLevel, bool bShow)
 	{
-		if(!bossLevel || !bShow || PlayerPrefsCrypt_GetInt("appRated", 0) == 1) return;
+		if(!bossLevel && !bShow || PlayerPrefsCrypt_GetInt("appRated", 0) == 1) return;
 		AlertShow("Rate This Game", "Enjoying the game? Please take a moment to rate it!", AlertType.yesno, AlertState.rateApp);
 	}
 	
@@ -1050,12 +1066,14 @@ public class Main : MonoBehaviour
 	/// </summary>
 	public IEnumerator crSocialEarnFreeBucksDelayed(string sEarn)
 	{
-		yield return new WaitForSeconds(5f);
-		string key = delayEarnType == EarnFreeBucksType.facebook ? "EarnFB" : "EarnTW";
-		int amount = delayEarnType == EarnFreeBucksType.facebook ? iEarnFB : iEarnTW;
+		bool bFacebook = delayEarnType == EarnFreeBucksType.facebook;
+		string key = bFacebook ? "EarnFB" : "EarnTW";
+		int amount = bFacebook ? iEarnFB : iEarnTW;
 		delayEarnType = EarnFreeBucksType.none;
+		yield return new WaitForSeconds(5f);
 		if(PlayerPrefsCrypt_GetInt(key, 0) == 1) yield break;
 		PlayerPrefsCrypt_SetInt(key, 1);
+		if(socialEarn != null) { if(bFacebook) socialEarn.bEarnFB = false; else socialEarn.bEarnTW = false; }
 		BucksAdd(amount);
 		Flurry_Log("SocialEarn", sEarn);
 		AlertShow("Free Bucks!", "You earned " + amount + " Bullseye Bucks!", AlertType.ok, AlertState.none);
@@ -1078,6 +1096,7 @@ public class Main : MonoBehaviour
 		if(Newsletter.Subscribe(email) && PlayerPrefsCrypt_GetInt("EarnEM", 0) == 0)
 		{
 			PlayerPrefsCrypt_SetInt("EarnEM", 1);
+			if(socialEarn != null) socialEarn.bEarnEM = false;
 			BucksAdd(iEarnEM);
 			Flurry_Log("SocialEarn", "subscribed");
 		}

@@ -54,6 +54,21 @@ public class GameDriver
 		Wait(3);
 	}
 
+	/// <summary>
+	/// Presses right of the panda, drags drag pixels to the right, holds, and lets go: the shot.
+	/// </summary>
+	public void Shoot(float drag, float hold)
+	{
+		Engine.SetPointer(100, 150, true);
+		Engine.RunFrame();
+		Engine.SetPointer(100 + drag / 2, 150, true);
+		Engine.RunFrame();
+		Engine.SetPointer(100 + drag, 150, true);
+		Wait(hold);
+		Engine.SetPointer(100 + drag, 150, false);
+		Engine.RunFrame();
+	}
+
 	public bool Says(string text)
 	{
 		return Engine.GuiLabels.Any(label => label.EndsWith(" " + text));

@@ -11,14 +11,7 @@ public class LevelOneTests
 	{
 		float x = baddie.soBaddie.trnMain.position.x - baddie.walkSpeed * 0.8f;
 		float drag = Mathf.Max(14f, 40f + (x - 188f) / 3f);
-		Engine.SetPointer(100, 150, true);
-		Engine.RunFrame();
-		Engine.SetPointer(100 + drag / 2, 150, true);
-		Engine.RunFrame();
-		Engine.SetPointer(100 + drag, 150, true);
-		game.Wait(0.1f);
-		Engine.SetPointer(100 + drag, 150, false);
-		Engine.RunFrame();
+		game.Shoot(drag, 0.1f);
 	}
 
 	public static void PlayToScoreScreen(GameDriver game)
