@@ -114,7 +114,9 @@ public class StoreTests
 		game.Tap(268, 122);
 		Assert.Equal("unlimited_hearts", game.main.PlayerPrefsCrypt_GetString("p_productId", string.Empty));
 		Assert.Equal("order-7", game.main.PlayerPrefsCrypt_GetString("p_transId", string.Empty));
-		game.Wait(5);
+		// The validation request is real HTTP, so its failure arrives in real time.
+		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		while (!Engine.Log.Exists(line => line.StartsWith("StoreKit::crValidateReceipt WWW Error")) && clock.Elapsed.TotalSeconds < 30) game.Wait(0.5f);
 		Assert.Contains(Engine.Log, line => line.StartsWith("StoreKit::crValidateReceipt WWW Error"));
 		Assert.False(game.main.Owns_UnlimitedHearts);
 		Assert.Equal(0, game.main.PlayerPrefsCrypt_GetInt("ownsUnlimitedHearts", 0));
