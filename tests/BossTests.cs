@@ -31,23 +31,6 @@ public class BossTests
 	}
 
 	/// <summary>
-	/// Paints the boss's walk and attack frames on the baddie sheet with its body colour, as its
-	/// art would have them (a blank sheet is all red).
-	/// </summary>
-	static void PaintBoss(Main main, Color color, params int[] texYs)
-	{
-		Texture2D tex = (Texture2D)main.smBaddies.material.mainTexture;
-		foreach (int texY in texYs)
-		{
-			for (int y = tex.height - texY - 160; y < tex.height - texY; y++)
-			{
-				for (int x = 0; x < tex.width; x++) tex.SetPixel(x, y, color);
-			}
-		}
-		tex.Apply(false);
-	}
-
-	/// <summary>
 	/// Shoots at the boss while it is on screen, otherwise at the nearest baddie, until the level
 	/// ends; each step is shown to the watcher.
 	/// </summary>
@@ -116,7 +99,6 @@ public class BossTests
 		Assert.Equal(BaddieType.mtnRider, boss.baddieType);
 		Assert.All(game.main.gameLevel.baddieQueue, t => Assert.True(t == BaddieType.mtnKnight || t == BaddieType.none));
 
-		PaintBoss(game.main, new Color32(179, 181, 149, 255), 488, 648);
 		FightBoss(game, b => { });
 		Assert.True(boss.dead);
 		Assert.False(game.main.gameLevel.died);
@@ -168,7 +150,6 @@ public class BossTests
 		}
 		Baddie boss = game.main.baddieList.Cast<Baddie>().Single(b => b.boss);
 		Assert.Equal(BaddieType.lvDevilPig, boss.baddieType);
-		PaintBoss(game.main, new Color32(255, 234, 0, 255), 488, 648);
 		FightBoss(game, b => { });
 		Assert.True(boss.dead);
 		Assert.Equal(50, game.main.PlayerPrefsCrypt_GetInt("1highestLevel", 0));

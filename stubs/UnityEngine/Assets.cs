@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine (headless, for running the game's scripts here): Resources and the
 // assets it loads. The art and sounds are not here: every name but a prefab file in Resources/
-// loads as a blank placeholder of the asked type.
+// loads as a blank placeholder of the asked type. A texture's blank may be marked by a file
+// Resources/<name>.texture: one rectangle a line, "x y width height r g b", in the art's pixel
+// coordinates from its top-left corner, filled with that colour (what the code reads off the art).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,6 +13,7 @@ namespace UnityEngine
 	public static class Resources
 	{
 		const string PrefabExtension = ".prefab";
+		const string TextureExtension = ".texture";
 		// The game's font assets, which it loads by name alone and casts to Font.
 		static readonly string[] fontNames = { "Huggable", "ActionMan" };
 		static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
@@ -67,7 +70,7 @@ namespace UnityEngine
 
 		static Type DefaultType(string path)
 		{
-			if (PrefabFile(path) != null)
+			if (ResourceFile(path, PrefabExtension) != null)
 			{
 				return typeof(GameObject);
 			}
@@ -91,7 +94,7 @@ namespace UnityEngine
 			{
 				return null;
 			}
-			Object asset = type == typeof(Texture2D) ? new Texture2D(1024, 1024, TextureFormat.ARGB32, false) : (Object)Activator.CreateInstance(type, true);
+			Object asset = type == typeof(Texture2D) ? BlankTexture(path) : (Object)Activator.CreateInstance(type, true);
 			asset.name = path;
 			Material material = asset as Material;
 			if (material != null)
@@ -101,11 +104,39 @@ namespace UnityEngine
 			return asset;
 		}
 
+		static Texture2D BlankTexture(string path)
+		{
+			Texture2D texture = new Texture2D(1024, 1024, TextureFormat.ARGB32, false);
+			string file = ResourceFile(path, TextureExtension);
+			if (file == null)
+			{
+				return texture;
+			}
+			foreach (string line in File.ReadAllLines(file))
+			{
+				string[] n = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+				if (n.Length != 7 || n[0].StartsWith("#", StringComparison.Ordinal))
+				{
+					continue;
+				}
+				int x0 = int.Parse(n[0]), top = int.Parse(n[1]), w = int.Parse(n[2]), h = int.Parse(n[3]);
+				Color colour = new Color32(byte.Parse(n[4]), byte.Parse(n[5]), byte.Parse(n[6]), 255);
+				for (int y = texture.height - top - h; y < texture.height - top; y++)
+				{
+					for (int x = x0; x < x0 + w; x++)
+					{
+						texture.SetPixel(x, y, colour);
+					}
+				}
+			}
+			return texture;
+		}
+
 		// A prefab file lists its component types, one class name a line. The prefab's object is
 		// not live; Instantiate makes a live copy.
 		static GameObject LoadPrefab(string path)
 		{
-			string file = PrefabFile(path);
+			string file = ResourceFile(path, PrefabExtension);
 			if (file == null)
 			{
 				return null;
@@ -131,7 +162,7 @@ namespace UnityEngine
 			return prefab;
 		}
 
-		static string PrefabFile(string path)
+		static string ResourceFile(string path, string extension)
 		{
 			if (!searched)
 			{
@@ -142,7 +173,7 @@ namespace UnityEngine
 			{
 				return null;
 			}
-			string file = Path.Combine(folder, path + PrefabExtension);
+			string file = Path.Combine(folder, path + extension);
 			return File.Exists(file) ? file : null;
 		}
 
