@@ -28,8 +28,8 @@ public class Main : MonoBehaviour
 	public int screenWidth = 480;
 	public int screenHeight = 320;
 	public float fFrameWidth;
-	public int difficulty = 1;
-	public bool bFastDevice = true;
+	public int difficulty = 2;	// 1 easy, 2 normal, 3 hard; nothing offers a choice, so normal
+	public bool bFastDevice;
 	public bool bReverseAim;
 	public bool bMusic = true;
 	public bool bSound = true;

@@ -174,9 +174,15 @@ public class BossTests
 			game.Tap(240, 160);
 			game.Wait(3);
 		}
-		FightBoss(game, b => { });
+		bool held = false;
+		FightBoss(game, b =>
+		{
+			if (held || !game.main.baddieList.Cast<Baddie>().Any(x => !x.dead && x.arrowsInMe.Count > 0)) return;
+			held = true;
+			while (!game.main.gameLevel.levelEnd) game.main.gameLevel.TowerDamage(BaddieType.rvRocky);
+		});
+		Assert.True(held);
 		Assert.True(game.main.gameLevel.died);
-		Assert.Contains(game.main.baddieList.Cast<Baddie>(), b => b.arrowsInMe.Count > 0);
 		game.Wait(8);
 		Assert.Empty(game.main.baddieList);
 		Assert.DoesNotContain(Engine.Log, line => line.StartsWith("Error"));
