@@ -103,6 +103,7 @@ public class Main : MonoBehaviour
 	AlertType alertType = AlertType.none;
 	string sAlertTitle = string.Empty;
 	string sAlertText = string.Empty;
+	List<object[]> alertsWaiting = new List<object[]>();
 	bool bGameOver;
 	MouseState liteLastState;
 	int fpsFrames;
@@ -550,8 +551,16 @@ public class Main : MonoBehaviour
 	
 	#region Alerts
 	
+	/// <summary>
+	/// An alert raised while another is up waits for it to be answered.
+	/// </summary>
 	public void AlertShow(string title, string msg, AlertType type, AlertState state)
 	{
+		if(alertType != AlertType.none)
+		{
+			alertsWaiting.Add(new object[] { title, msg, type, state });
+			return;
+		}
 		sAlertTitle = title;
 		sAlertText = msg;
 		alertType = type;
@@ -635,6 +644,12 @@ public class Main : MonoBehaviour
 			PlayerPrefsCrypt_SetInt("appRated", 1);
 			if(yes) Application.OpenURL("market://details?id=" + bundleIdentifier);
 			break;
+		}
+		if(alertType == AlertType.none && alertsWaiting.Count > 0)
+		{
+			object[] next = alertsWaiting[0];
+			alertsWaiting.RemoveAt(0);
+			AlertShow((string)next[0], (string)next[1], (AlertType)next[2], (AlertState)next[3]);
 		}
 	}
 	

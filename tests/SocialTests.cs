@@ -52,6 +52,8 @@ public class SocialTests
 		Assert.Equal(200, game.main.bullseyeBucks);
 		Assert.Equal(200, game.main.PlayerPrefsCrypt_GetInt("bullseyeBucks", 0));
 		game.Tap(240, 105);
+		Assert.True(game.Says("You earned 100 Bullseye Bucks!"));
+		game.Tap(240, 105);
 		Assert.True(game.Says("Completed!"));
 		game.Tap(82, 78);
 		Assert.True(game.Says("You have already completed this."));
