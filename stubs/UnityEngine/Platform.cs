@@ -39,7 +39,7 @@ namespace UnityEngine
 			get { return 320; }
 		}
 
-		// A phone has no pointer to show; the flag is kept for the host's screen.
+		// A phone has no pointer to show; the flag is only kept.
 		public static bool showCursor = true;
 	}
 
