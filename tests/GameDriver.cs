@@ -91,4 +91,39 @@ public class GameDriver
 	{
 		return SpriteManager.Report().Any(line => line.Contains(" so_trn_" + spriteName + " "));
 	}
+
+	/// <summary>
+	/// Drags from a point right of the panda, as far as the target's distance asks, so the arrow
+	/// comes down near the baddie ahead of the tower.
+	/// </summary>
+	void ShootAt(Baddie baddie)
+	{
+		float x = baddie.soBaddie.trnMain.position.x - baddie.walkSpeed * 0.8f;
+		float drag = Mathf.Max(14f, 40f + (x - 188f) / 3f);
+		Shoot(drag, 0.1f);
+	}
+
+	/// <summary>
+	/// Plays the level by shooting at the nearest baddie, tapping through intros, until it ends.
+	/// </summary>
+	public void PlayToScoreScreen()
+	{
+		for (int i = 0; i < 600 && !main.gameLevel.levelEnd; i++)
+		{
+			if (main.gameLevel.bLoaded && !main.gameLevel.paused && main.baddieList.Count > 0)
+			{
+				Baddie nearest = (Baddie)main.baddieList[0];
+				foreach (Baddie baddie in main.baddieList)
+				{
+					if (!baddie.dead && baddie.soBaddie.trnMain.position.x < nearest.soBaddie.trnMain.position.x) nearest = baddie;
+				}
+				ShootAt(nearest);
+			}
+			else
+			{
+				Tap(360, 102);
+			}
+			Wait(0.4f);
+		}
+	}
 }

@@ -3,38 +3,6 @@ using Xunit;
 
 public class LevelOneTests
 {
-	/// <summary>
-	/// Drags from a point right of the panda, as far as the target's distance asks, so the arrow
-	/// comes down near the baddie ahead of the tower.
-	/// </summary>
-	static void ShootAt(GameDriver game, Baddie baddie)
-	{
-		float x = baddie.soBaddie.trnMain.position.x - baddie.walkSpeed * 0.8f;
-		float drag = Mathf.Max(14f, 40f + (x - 188f) / 3f);
-		game.Shoot(drag, 0.1f);
-	}
-
-	public static void PlayToScoreScreen(GameDriver game)
-	{
-		for (int i = 0; i < 600 && !game.main.gameLevel.levelEnd; i++)
-		{
-			if (game.main.gameLevel.bLoaded && !game.main.gameLevel.paused && game.main.baddieList.Count > 0)
-			{
-				Baddie nearest = (Baddie)game.main.baddieList[0];
-				foreach (Baddie baddie in game.main.baddieList)
-				{
-					if (!baddie.dead && baddie.soBaddie.trnMain.position.x < nearest.soBaddie.trnMain.position.x) nearest = baddie;
-				}
-				ShootAt(game, nearest);
-			}
-			else
-			{
-				game.Tap(360, 102);
-			}
-			game.Wait(0.4f);
-		}
-	}
-
 	[Fact]
 	public void NewGamePlaysLevelOneToItsScoreAndSavesIt()
 	{
@@ -47,7 +15,7 @@ public class LevelOneTests
 		}
 		Assert.Equal(1, game.main.gameLevel.level);
 
-		PlayToScoreScreen(game);
+		game.PlayToScoreScreen();
 		Assert.True(game.main.gameLevel.levelEnd);
 		Assert.False(game.main.gameLevel.died);
 		Assert.True(game.main.gameLevel.totalhits > 0);

@@ -15,7 +15,7 @@ public class SocialTests
 		game.Wait(2);
 		game.Tap(333, 124);
 		game.Wait(3);
-		LevelOneTests.PlayToScoreScreen(game);
+		game.PlayToScoreScreen();
 		game.Wait(8);
 		Assert.Equal(game.main.PlayerPrefsCrypt_GetInt("11score", -1), Leaderboard.Scores["Mountains1"]);
 		Assert.Contains(FlurryAndroid.Events, e => e.Key == "LevelComplete" && e.Value["type"] == "1");
