@@ -2,8 +2,8 @@ using UnityEngine;
 using System.Collections;
 
 /// <summary>
-/// Shown while a level loads in its numbered parts, one part a frame, or while the store works
-/// (manual, stopped by whoever started it). Plain class, so its coroutine runs on main.
+/// Shown while a level loads in its numbered parts, one part a frame. Plain class, so its
+/// coroutine runs on main.
 /// </summary>
 public class LoadingScreen {
 	public Main main;
@@ -25,10 +25,7 @@ public class LoadingScreen {
 		loadItem = item;
 		Message = sMessage;
 		main.mouseState = MouseState.loadingScreen;
-		if(item != LoadItem.manual)
-		{
-			main.StartCoroutine(LoadCR(item));
-		}
+		main.StartCoroutine(LoadCR(item));
 	}
 	
 	/// <summary>

@@ -722,7 +722,7 @@ public class Main : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// which: 0 all, 1 the background only, 2 all but the background.
+	/// which: 0 all, 2 all but the background.
 	/// </summary>
 	public void ShowSpriteManagers(int which)
 	{
@@ -755,7 +755,6 @@ public class Main : MonoBehaviour
 	
 	SpriteManager[] SpriteManagers(int which)
 	{
-		if(which == 1) return new SpriteManager[] { smBackground };
 		if(which == 2) return new SpriteManager[] { smBaddies, smGameObjects, smUI };
 		return new SpriteManager[] { smBackground, smBaddies, smGameObjects, smUI };
 	}
