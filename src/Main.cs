@@ -72,7 +72,7 @@ public class Main : MonoBehaviour
 	public int slot = 1;
 	public bool bNewGame;
 	public bool bStartedNewGame;
-	public bool bContinue;
+	public bool bContinue; // the load that continues a save behind its map; ends when the map opens
 	public bool bNewLand;
 	public bool bLevelOver10 = true;
 	public int bullseyeBucks;
@@ -489,6 +489,7 @@ public class Main : MonoBehaviour
 			mapScreen.Destroy();
 		}
 		Time.timeScale = 1;
+		bContinue = false;
 		mapScreen = new MapScreen();
 		mapScreen.globalMap = mapType != 0;
 		mapScreen.Init(this);

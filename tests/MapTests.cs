@@ -22,6 +22,23 @@ public class MapTests
 		Assert.Equal(2, game.main.hearts);
 		Assert.Equal(1, game.main.gameLevel.fireLevel);
 		Assert.Equal(3, game.main.gameLevel.highestLevel);
+
+		game.GoToLevelFour();
+		game.PlayToScoreScreen();
+		game.Wait(8);
+		game.Tap(390, 25);
+		game.Wait(3);
+		game.Tap(240, 105);
+		game.Tap(415, 27);
+		game.Wait(3);
+		game.Tap(233, 114);
+		game.Wait(2);
+		game.Tap(333, 124);
+		game.Wait(3);
+		game.Tap(360, 102);
+		game.Wait(5);
+		Assert.Equal(5, game.main.gameLevel.level);
+		Assert.NotEmpty(game.main.baddieList);
 	}
 
 	[Fact]
