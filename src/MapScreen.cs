@@ -534,10 +534,10 @@ public class MapScreen {
                 main.gameLevel.gameLand = gameLand;
                 main.gameLevel.level = iSelected;
                 main.LoadStoreFromMap();
-                // Except at the start of a land, level moves up by one after the store opens. This
-                // balances the level-1 form that iSelected takes for a returning map.
-                if((main.gameLevel.level % 10)!=0)
-                  main.gameLevel.level++;
+                // A land's last tile moves level back by one after the store opens, so the store's
+                // Done opens this land's map again and plays no village scene.
+                if((main.gameLevel.level % 10)==0)
+                  main.gameLevel.level--;
                 return -100;
             } else if(btnGo.OnMouseUp(xy) && globalMap) {
                 // The lite build allows only the first land from the world map.

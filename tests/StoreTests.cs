@@ -56,6 +56,20 @@ public class StoreTests
 	}
 
 	[Fact]
+	public void DoneFromALandsLastTileOpensThatLandsMapAgain()
+	{
+		GameDriver game = OpenStore(9, 0);
+		game.Tap(415, 27);
+		game.Wait(3);
+		Assert.Equal(MouseState.mapScreen, game.main.mouseState);
+		Assert.Equal("matMapMountains", game.main.smBackground.material.name);
+		Assert.True(game.Shows("btnMapLevel10"));
+		game.Tap(66, 290);
+		game.Wait(2);
+		Assert.True(game.main.mapScreen.globalMap);
+	}
+
+	[Fact]
 	public void EachGiftComesOnce()
 	{
 		GameDriver game = OpenStore(1, 0);
