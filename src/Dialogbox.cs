@@ -2483,11 +2483,11 @@ public class DialogBox {
         main.gameLevel.pLevel = 0;
         main.gameLevel.iPandamaniaLevel = 0;
         main.gameLevel.UpdateCombo();
-        // After a death the map is loaded and the level number drops by one, so the failed level
-        // is not counted as passed.
+        // After a death the level number drops by one, so the failed level is not counted as
+        // passed, and the map opens on the failed level's land.
         if (main.gameLevel.died) {
-            main.LoadMapScreen(0);
             main.gameLevel.level--;
+            main.LoadMapScreen(0);
         } else {
             // Finishing the last level of a land, 10, 20, 30, 40 or 50, plays that land's village
             // scene instead of going straight to the map.

@@ -166,7 +166,7 @@ public class BossTests
 	}
 
 	[Fact]
-	public void LostBossLevelDropsTheArrowsLeftInLivingBaddies()
+	public void LostBossLevelDropsTheArrowsLeftInLivingBaddiesAndReopensItsLandsMap()
 	{
 		GameDriver game = StartBossLevel(40);
 		for (int i = 0; i < 2; i++)
@@ -185,6 +185,12 @@ public class BossTests
 		Assert.True(game.main.gameLevel.died);
 		game.Wait(8);
 		Assert.Empty(game.main.baddieList);
+		game.Wait(8);
+		game.Tap(240, 160);
+		game.Wait(2);
+		game.Tap(415, 27);
+		game.Wait(3);
+		Assert.Equal("matMapRockValley", game.main.smBackground.material.name);
 		Assert.DoesNotContain(Engine.Log, line => line.StartsWith("Error"));
 	}
 }
