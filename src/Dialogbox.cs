@@ -1188,6 +1188,8 @@ public class DialogBox {
             main.gameLevel.btnPandamania = null;
         }
         sDlgDeath = string.Empty;
+        soDialog.DestroySprite();
+        soDialog = null;
         bf.Destroy();
         bf = null;
         main.gameAudio.StopSound();

@@ -91,6 +91,8 @@ public class PauseHeartTests
 		Assert.Equal(MouseState.gameOverScreen, game.main.mouseState);
 		game.Tap(240, 160);
 		game.Wait(2);
+		Assert.True(game.Shows("btnStoreDone"));
+		Assert.False(game.Shows("soDialogBox"));
 		game.Tap(415, 27);
 		game.Wait(3);
 		Assert.Equal(MouseState.mapScreen, game.main.mouseState);
