@@ -2,6 +2,7 @@
 // Main_StoreKit), then runs frames as standard input asks, one command a line:
 //   down X Y | move X Y | up X Y | tap X Y   the pointer, screen pixels, origin bottom-left
 //   wait S                                   S seconds of game time, frames of 1/60 s
+//   type TEXT                                types TEXT into the open keyboard and closes it
 //   screen                                   what the renderer would show
 // The save file is playerprefs.save in the current folder, or in GAME_SAVE_DIR when set.
 using System;
@@ -32,6 +33,11 @@ public static class Host
 		{
 			string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 			if (words.Length == 0) continue;
+			if (words[0] == "type")
+			{
+				Engine.TypeOnKeyboard(line.Trim().Substring(4).Trim());
+				continue;
+			}
 			float a = words.Length > 1 ? float.Parse(words[1], CultureInfo.InvariantCulture) : 0;
 			float b = words.Length > 2 ? float.Parse(words[2], CultureInfo.InvariantCulture) : 0;
 			switch (words[0])

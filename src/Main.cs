@@ -1095,11 +1095,18 @@ public class Main : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Asks the player for an address, then signs it up.
+	/// Opens the device's keyboard for an address; once it is done, the earn panel signs up what
+	/// was typed.
 	/// </summary>
 	public void SubscribeEmailStart()
 	{
-		StartCoroutine(SubscribeEmailCR(Newsletter.PromptEmail()));
+		StartCoroutine(SubscribeEmailTypedCR(TouchScreenKeyboard.Open(string.Empty, TouchScreenKeyboardType.EmailAddress)));
+	}
+	
+	IEnumerator SubscribeEmailTypedCR(TouchScreenKeyboard keyboard)
+	{
+		while(!keyboard.done) yield return null;
+		socialEarn.ClickAction(AlertState.socialSubscribe, keyboard.text);
 	}
 	
 	/// <summary>

@@ -55,13 +55,14 @@ public static class OfferWall
 
 public static class Leaderboard
 {
-	public static Dictionary<string, long> Scores = new Dictionary<string, long>();
+	// Each board's best, under the board's id, with the board's name.
+	public static SortedDictionary<int, KeyValuePair<string, long>> Scores = new SortedDictionary<int, KeyValuePair<string, long>>();
 	public static List<string> Unlocked = new List<string>();
 
 	public static void SubmitScore(int id, string name, long score)
 	{
-		long best;
-		if (!Scores.TryGetValue(name, out best) || score > best) Scores[name] = score;
+		KeyValuePair<string, long> best;
+		if (!Scores.TryGetValue(id, out best) || score > best.Value) Scores[id] = new KeyValuePair<string, long>(name, score);
 		Debug.Log("[leaderboards stand-in] score " + score + " to " + name + " (" + id + ")");
 	}
 
@@ -74,14 +75,14 @@ public static class Leaderboard
 	public static void OpenDashboard()
 	{
 		Debug.Log("[leaderboards stand-in] dashboard");
-		OpenLeaderboard(0);
+		foreach (int id in Scores.Keys) OpenLeaderboard(id);
 		OpenAchievements();
 	}
 
 	public static void OpenLeaderboard(int id)
 	{
-		Debug.Log("[leaderboards stand-in] leaderboard " + id + ":");
-		foreach (KeyValuePair<string, long> pair in Scores) Debug.Log("  " + pair.Key + " " + pair.Value);
+		KeyValuePair<string, long> best;
+		Debug.Log("[leaderboards stand-in] leaderboard " + id + (Scores.TryGetValue(id, out best) ? ": " + best.Key + " " + best.Value : ": no score yet"));
 	}
 
 	public static void OpenAchievements()
@@ -110,15 +111,6 @@ public static class SocialService
 
 public static class Newsletter
 {
-	/// <summary>
-	/// The address the player types into the device's prompt.
-	/// </summary>
-	public static string PromptEmail()
-	{
-		Debug.Log("[newsletter stand-in] asks for an e-mail address");
-		return "player@example.com";
-	}
-
 	public static bool Subscribe(string email)
 	{
 		Debug.Log("[newsletter stand-in] subscribes " + email);

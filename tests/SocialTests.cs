@@ -17,7 +17,7 @@ public class SocialTests
 		game.Wait(3);
 		game.PlayToScoreScreen();
 		game.Wait(8);
-		Assert.Equal(game.main.PlayerPrefsCrypt_GetInt("11score", -1), Leaderboard.Scores["Mountains1"]);
+		Assert.Equal(game.main.PlayerPrefsCrypt_GetInt("11score", -1), Leaderboard.Scores[(int)Main.Leaderboards.Mountains1].Value);
 		Assert.Contains(FlurryAndroid.Events, e => e.Key == "LevelComplete" && e.Value["type"] == "1");
 
 		game.main.gameLevel.highestLevel = 5;
@@ -60,16 +60,32 @@ public class SocialTests
 		game.Tap(240, 105);
 		game.Wait(5);
 		Assert.Equal(200, game.main.bullseyeBucks);
-		game.main.SubscribeEmailStart();
-		game.Wait(0.1f);
-		Assert.Equal(300, game.main.bullseyeBucks);
-		Assert.False(game.main.socialEarn.bEarnEM);
 		game.Tap(433, 241);
 		Assert.Equal(MouseState.menuScreen, game.main.mouseState);
 
 		game.main.ShowSocialEarnPopup();
 		Assert.Null(game.main.socialEarn);
 		Assert.Equal(MouseState.menuScreen, game.main.mouseState);
+	}
+
+	[Fact]
+	public void TheNewsletterPaysOnceForATypedAddressAndNothingForAnEmptyOne()
+	{
+		GameDriver game = new GameDriver();
+		game.main.ShowSocialEarnPopup();
+		game.Wait(1);
+		foreach (string typed in new[] { "", "player@example.com" })
+		{
+			game.main.AlertShow("Instructions", "Enter your e-mail address.", AlertType.ok, AlertState.socialEarnEM);
+			game.Tap(240, 105);
+			game.Wait(1);
+			Assert.Equal(0, game.main.bullseyeBucks);
+			Engine.TypeOnKeyboard(typed);
+			game.Wait(0.1f);
+		}
+		Assert.Equal(game.main.iEarnEM, game.main.bullseyeBucks);
+		Assert.Equal(1, game.main.PlayerPrefsCrypt_GetInt("EarnEM", 0));
+		Assert.False(game.main.socialEarn.bEarnEM);
 	}
 
 	[Fact]

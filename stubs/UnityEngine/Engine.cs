@@ -105,6 +105,19 @@ namespace UnityEngine
 			}
 		}
 
+		// Types text into the open on-screen keyboard and closes it.
+		public static void TypeOnKeyboard(string text)
+		{
+			if (TouchScreenKeyboard.open == null)
+			{
+				Debug.Log("[keyboard stand-in] no keyboard is open");
+				return;
+			}
+			TouchScreenKeyboard.open.text = text;
+			TouchScreenKeyboard.open.done = true;
+			TouchScreenKeyboard.open = null;
+		}
+
 		// The pointer in screen pixels, origin bottom-left; it becomes the input of the next frame.
 		public static void SetPointer(float x, float y, bool down)
 		{
@@ -133,6 +146,7 @@ namespace UnityEngine
 			pointer = Vector3.zero;
 			pointerDown = false;
 			Input.Reset();
+			TouchScreenKeyboard.open = null;
 			Random.Reseed();
 			GUI.Reset();
 			Resources.Forget();

@@ -83,6 +83,28 @@ namespace UnityEngine
 		}
 	}
 
+	public enum TouchScreenKeyboardType
+	{
+		EmailAddress
+	}
+
+	// The device's on-screen keyboard. Only Engine.TypeOnKeyboard (the host's `type TEXT`) types
+	// into the open one and closes it.
+	public class TouchScreenKeyboard
+	{
+		internal static TouchScreenKeyboard open;
+
+		public string text;
+		public bool done;
+
+		public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType)
+		{
+			open = new TouchScreenKeyboard { text = text };
+			Debug.Log("[keyboard stand-in] open (" + keyboardType + ")");
+			return open;
+		}
+	}
+
 	public enum NetworkReachability
 	{
 		NotReachable,
