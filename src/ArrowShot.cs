@@ -373,8 +373,8 @@ public class ArrowShot {
 		xdiff = newx -oldx;
         ydiff = newy - oldy;
         // iSteps is the larger of the two axis moves this frame, truncated to an integer. It is
-        // the sub-step count passed to the baddie check and the divisor when walking down to the
-        // ground, so a move under one unit gives zero.
+        // the sub-step count passed to the baddie check, so a move under one unit gives zero, and
+        // the divisor (at least 1) when walking down to the ground.
         iSteps = f.Int(Mathf.Max(Mathf.Abs(xdiff), Mathf.Abs(ydiff)));
         newangle = Mathf.Atan2(newy-oldy, newx-oldx)*Mathf.Rad2Deg;
 
@@ -780,7 +780,7 @@ public class ArrowShot {
 			//did we hit the ground?
 			pY = soArrow.trnMain.position.y;
 			while(pY > groundY){
-				soArrow.MoveXYInt((soArrow.trnMain.position.x + vX/iSteps),(soArrow.trnMain.position.y - vY/iSteps), false);
+				soArrow.MoveXYInt((soArrow.trnMain.position.x + vX/Mathf.Max(iSteps, 1)),(soArrow.trnMain.position.y - vY/Mathf.Max(iSteps, 1)), false);
 				pY = soArrow.trnMain.position.y;
 			}
 			

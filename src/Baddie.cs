@@ -303,8 +303,8 @@ public class Baddie  {
 		switch(baddieType)
 		{
 			case BaddieType.mtnSnake: main.gameAudio.PlaySound(SoundFX.snakeAttack); break;
-			case BaddieType.mtnKnight: main.gameAudio.PlaySound((SoundFX)Random.Range((int)SoundFX.grunt1, (int)SoundFX.grunt3)); break;
-			case BaddieType.mtnKnightBig: main.gameAudio.PlaySound((SoundFX)Random.Range((int)SoundFX.grunt1, (int)SoundFX.grunt3)); break;
+			case BaddieType.mtnKnight: main.gameAudio.PlaySound((SoundFX)Random.Range((int)SoundFX.grunt1, (int)SoundFX.grunt3+1)); break;
+			case BaddieType.mtnKnightBig: main.gameAudio.PlaySound((SoundFX)Random.Range((int)SoundFX.grunt1, (int)SoundFX.grunt3+1)); break;
 			case BaddieType.mtnHunchy: main.gameAudio.PlaySound(SoundFX.spearThrow); break;
 			case BaddieType.mtnBatty: main.gameAudio.PlaySound(SoundFX.spearThrow); break;
 				
@@ -1669,7 +1669,7 @@ public class Baddie  {
 		{
 			if (soRock==null) yield break; // game ended
 
-			soRock.MoveXY(soRock.trnMain.position.x-5, GetGroundHeight(f.Int(soBaddie.trnMain.position.x-5), soBaddie)-80, true);
+			soRock.MoveXY(soRock.trnMain.position.x-5, GetGroundHeight(f.Int(soRock.trnMain.position.x-5), soBaddie)-80, true);
 			soRock.Rotate(rot, true);
 			rot += 20;
 

@@ -293,16 +293,13 @@ public class BitmapFont
                     j++;
                 }
                 // A width of 0 or less disables wrapping. The word is pushed to the next line
-                // because i is not advanced past it.
-                if (boundWidth > 0 && sxTemp - screenX > boundWidth)
+                // because i is not advanced past it; a word that starts its line stays on it.
+                if (boundWidth > 0 && sxTemp - screenX > boundWidth && sLine.Length >= 2 && sLine[sLine.Length - 2] == ' ')
                 {
-                    // Removes the last two characters already added to the line; sx2 is reduced by
-                    // the same amount.
-                    if (sLine.Length >= 2)
-                    {
-                        sLine = sLine.Remove(sLine.Length - 2, 2);
-                        sx2 -= (charSpace * 2);
-                    }
+                    // Removes the word's first character and the space before it; sx2 is reduced
+                    // by the same amount.
+                    sLine = sLine.Remove(sLine.Length - 2, 2);
+                    sx2 -= (charSpace * 2);
                     return false;
                 }
                 i++;

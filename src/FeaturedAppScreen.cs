@@ -242,8 +242,8 @@ public class FeaturedAppScreen : MonoBehaviour
 		
 		if(texIcon!=null)
 		{
-			// This rect ignores xy, so a full-size icon does not follow the tween.
-			rGUI=new Rect(266,123,74,74);
+			// The icon follows the tween, as the text does.
+			rGUI=new Rect(266+xy.x,123-xy.y,74,74);
 			if(texIcon.width<77)
 			{
 				// Centers a smaller icon inside the 77px frame. For example, width 64 gives an

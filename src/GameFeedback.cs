@@ -9,8 +9,7 @@ public class GameFeedback
 	public string bonustext;
 	public int bonusamount;
 	/// <summary>
-	/// fadeSteps is a field. Once a slow fade sets it to 100, every later FadeOutCR also runs 100
-	/// steps.
+	/// Steps of a normal FadeOutCR; a slow one runs 100.
 	/// </summary>
 	int fadeSteps=10;
 	int moveSteps=10;
@@ -56,15 +55,16 @@ public class GameFeedback
 	{
 		clrFadeout=so.sprMain.color;
 		fi=0;
+		int steps=fadeSteps;
 		
 		if(slow)
 		{
-			fadeSteps=100;
+			steps=100;
 		}
 		
-		while(fi<fadeSteps)
+		while(fi<steps)
 		{
-			clrFadeout.a-=(1.0f/(float)fadeSteps);
+			clrFadeout.a-=(1.0f/(float)steps);
 			so.sprMain.SetColor(clrFadeout);
 			yield return new WaitForSeconds(0.02f);		
 			fi+=1;

@@ -2247,6 +2247,7 @@ public class GameLevel
         yield return new WaitForSeconds(fWait);
         if (levelEnd == true)
         {
+            showinghint = false;
             yield break;
         }
         // The seen flag is saved per save slot before the hint shows, so an interrupted hint is
@@ -4583,6 +4584,9 @@ public class GameLevel
                 hpdamage = 8;
                 break;
             case BaddieType.dnSandChick:
+                hpdamage = 8;
+                break;
+            case BaddieType.dnMummy:
                 hpdamage = 8;
                 break;
             case BaddieType.dnBigRed:

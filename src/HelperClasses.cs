@@ -147,7 +147,7 @@ public class CRSpline {
 		float len2=Mathf.Sqrt(ux * ux + uy * uy);
 		numerator1 = vx * ux + vb * uy;
 		float cos1 = numerator1 / (len1 * len2);
-		if(Mathf.Abs(cos1)==1)//parallel lines have no intersection point
+		if(Mathf.Abs(cos1)==1 || denominator==0)//parallel lines or a zero-length segment have no intersection point
 			return Vector3.zero;        
 		Vector3 poi = new Vector3(0.0f, 0.0f, 0.0f);
 		numerator2 = ux * wy - uy * wx;
@@ -240,7 +240,7 @@ public class CRSpline {
 	}
 	
 	public void GizmoDraw(float t,Color clr) {
-		if(pts.Length<3) return;
+		if(pts.Length<4) return;
 		Gizmos.color = clr;
 		Vector3 lst = Interp(0);
 		for(int i=1;i<=fSteps; ++i) {

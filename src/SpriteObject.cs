@@ -316,7 +316,7 @@ public class SpriteObject {
 	public void ChangeFrame(int x, int y){
 		// Keeps the current region size and moves only the atlas origin, with y again at the
 		// bottom edge.
-		sprMain.lowerLeftUV = sm.PixelCoordToUVCoord(new Vector2(x, y + screenHeight));
+		sprMain.lowerLeftUV = sm.PixelCoordToUVCoord(new Vector2(x, y + texHeight));
 	}
 	
 	

@@ -17,8 +17,6 @@ public class StoryScreen {
 	
 	private DialogBox dlg;
 	
-	private Color clr;
-	
 	private bool skipped;
 	
 	/// <summary>
@@ -95,7 +93,7 @@ public class StoryScreen {
 	
 
 	public IEnumerator FadeInCR(SpriteObject so){
-		clr = so.sprMain.color;
+		Color clr = so.sprMain.color;
 		// Starts from fully transparent whatever the sprite's alpha was, keeping its RGB.
 		clr.a = 0.0f;
 		
@@ -113,7 +111,7 @@ public class StoryScreen {
 
 	
 	public IEnumerator FadeOutCR(SpriteObject so){
-		clr = so.sprMain.color;
+		Color clr = so.sprMain.color;
 
 		for (int i = 0; i < fadeSteps; i++){
 			clr.a -= 1.0f / fadeSteps;
@@ -130,6 +128,7 @@ public class StoryScreen {
 	
 	
 	private IEnumerator ShowNewGameCR() {
+		skipped = false;
 		main.HideFPS(true);
 	
 		yield return new WaitForSeconds(0.1f);

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using UnityEngine;
 using Xunit;
@@ -40,6 +41,22 @@ public class FirstFilesTests
 		Assert.Equal("Level_Start", logged.Key);
 		Assert.Equal("3", logged.Value["Level"]);
 		Assert.Equal(Application.systemLanguage.ToString(), logged.Value["DeviceLanguage"]);
+	}
+
+	[Fact]
+	public void AWordWiderThanTheBoundsIsTypedOnALineOfItsOwn()
+	{
+		Main main = new GameDriver().main;
+		BitmapFont bf = new BitmapFont();
+		bf.Init(main);
+		bf.CreateAlphaFont(1, 180, 18, 14);
+		bf.SetBounds(100, 54);
+		bf.DisplayString("a watermelonsaplings grow", 100, 100, Color.white, true);
+		for (int i = 0; i < 180; i++) Engine.RunFrame();
+
+		Assert.False(bf.rendering);
+		Assert.Equal(23, bf.letters.Count);
+		Assert.Equal(new[] { 213f, 199f, 185f }, bf.letters.Select(so => so.trnMain.position.y).Distinct());
 	}
 
 	[Fact]

@@ -63,6 +63,10 @@ public class PauseHeartTests
 	public void AHeartRefillsTheTowerAndIsSpent()
 	{
 		GameDriver game = LevelFour(0, 1);
+		GameLevel level = game.main.gameLevel;
+		level.TowerDamage(BaddieType.mtnKnight);
+		level.TowerDamage(BaddieType.dnMummy);
+		Assert.Equal(level.towerHitPointsMax - 5 - 8, level.towerHitPoints);
 		DamageTower(game, 0.3f);
 		Assert.False(game.main.gameLevel.btnUseHeart.hidden);
 		Vector3 heart = game.main.gameLevel.btnUseHeart.soNormal.trnMain.position;
