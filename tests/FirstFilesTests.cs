@@ -46,13 +46,13 @@ public class FirstFilesTests
 	[Fact]
 	public void AWordWiderThanTheBoundsIsTypedOnALineOfItsOwn()
 	{
-		Main main = new GameDriver().main;
+		GameDriver game = new GameDriver();
 		BitmapFont bf = new BitmapFont();
-		bf.Init(main);
+		bf.Init(game.main);
 		bf.CreateAlphaFont(1, 180, 18, 14);
 		bf.SetBounds(100, 54);
 		bf.DisplayString("a watermelonsaplings grow", 100, 100, Color.white, true);
-		for (int i = 0; i < 180; i++) Engine.RunFrame();
+		game.Wait(3);
 
 		Assert.False(bf.rendering);
 		Assert.Equal(23, bf.letters.Count);
