@@ -141,8 +141,8 @@ public class ArrowShot {
 				break;
 				case ArrowType.volley:
 					arrowDmg = main.gameLevel.GetArrowDamage(ArrowType.normal, main.gameLevel.normalLevel);
-					// 80% of normal damage. With base 5, f.Int(4.0) gives 4.
-					arrowDmg = f.Int(arrowDmg*0.8f);
+					// 80% of normal damage. With base 5, Util.Int(4.0) gives 4.
+					arrowDmg = Util.Int(arrowDmg*0.8f);
 					if(main.pandaMonium){
 						if(main.gameLevel.volleyLevel >= 6){
 							arrowDmg = arrowDmg*3;
@@ -375,7 +375,7 @@ public class ArrowShot {
         // iSteps is the larger of the two axis moves this frame, truncated to an integer. It is
         // the sub-step count passed to the baddie check, so a move under one unit gives zero, and
         // the divisor (at least 1) when walking down to the ground.
-        iSteps = f.Int(Mathf.Max(Mathf.Abs(xdiff), Mathf.Abs(ydiff)));
+        iSteps = Util.Int(Mathf.Max(Mathf.Abs(xdiff), Mathf.Abs(ydiff)));
         newangle = Mathf.Atan2(newy-oldy, newx-oldx)*Mathf.Rad2Deg;
 
 		if(!DetectCollision()){
@@ -658,7 +658,7 @@ public class ArrowShot {
 			dist *=1.5f;
 		}
 		
-		int sodist = f.Int(soArrow.trnMain.position.x);
+		int sodist = Util.Int(soArrow.trnMain.position.x);
 		
 		for(int i=0; i<main.baddieList.Count; i++){
 				if(main.gameLevel.levelEnd){
@@ -710,7 +710,7 @@ public class ArrowShot {
 		float dist = 0;
 		dist = (1 + main.gameLevel.GetArrowLevel()/5f)*50;
 	
-		int sodist = f.Int(so.trnMain.position.x);
+		int sodist = Util.Int(so.trnMain.position.x);
 		
 		ShootArrow sa = new ShootArrow();
 		sa.Init(main);
@@ -720,7 +720,7 @@ public class ArrowShot {
 			
 			// The arrows land uniformly within ±dist of the impact x. The count is 5 unless the
 			// arrow level is 1 to 6.
-			int x = f.Int(UnityEngine.Random.Range(sodist-dist,sodist+dist+1));
+			int x = Util.Int(UnityEngine.Random.Range(sodist-dist,sodist+dist+1));
 			sa.Fire(x,340,-90,100,main.gameLevel.aimArrow.soPanda,ArrowType.normal,0);
 			yield return new WaitForSeconds(0.01f);
 		}
@@ -732,15 +732,15 @@ public class ArrowShot {
 		so.Init(main,main.smGameObjects);
 		switch(arrowType){
 			case ArrowType.fire:
-				so.CreateSprite("flash",70,80,150,107,f.Int(soArrow.trnMain.position.x-35), main.screenHeight-f.Int(soArrow.trnMain.position.y-40),10);
+				so.CreateSprite("flash",70,80,150,107,Util.Int(soArrow.trnMain.position.x-35), main.screenHeight-Util.Int(soArrow.trnMain.position.y-40),10);
 				main.gameAudio.PlaySound(SoundFX.fireHit);
 			break;
 			case ArrowType.frost:
-				so.CreateSprite("flash",72,77,293,108,f.Int(soArrow.trnMain.position.x-36), main.screenHeight-f.Int(soArrow.trnMain.position.y-36),10);
+				so.CreateSprite("flash",72,77,293,108,Util.Int(soArrow.trnMain.position.x-36), main.screenHeight-Util.Int(soArrow.trnMain.position.y-36),10);
 				main.gameAudio.PlaySound(SoundFX.iceHit);
 			break;
 			case ArrowType.lightning:
-				so.CreateSprite("flash",72,95,508,0,f.Int(soArrow.trnMain.position.x-36), main.screenHeight-f.Int(soArrow.trnMain.position.y-88),10);
+				so.CreateSprite("flash",72,95,508,0,Util.Int(soArrow.trnMain.position.x-36), main.screenHeight-Util.Int(soArrow.trnMain.position.y-88),10);
 				main.gameAudio.PlaySound(SoundFX.thunderHit);
 			break;
 		}
@@ -760,7 +760,7 @@ public class ArrowShot {
 	
 	bool DetectGroundCollision(){
 		
-		dgx = f.Int(soArrow.trnMain.position.x);
+		dgx = Util.Int(soArrow.trnMain.position.x);
 		if(dgx<0){
 			 dgx = 0;
 		}
@@ -814,7 +814,7 @@ public class ArrowShot {
 	}
 	
 	IEnumerator BreakArrowCR(){
-		int fx = f.Int(soArrow.trnMain.position.x);
+		int fx = Util.Int(soArrow.trnMain.position.x);
 		if(fx > main.screenWidth-1){
 			fx = main.screenWidth-1;
 		}

@@ -147,8 +147,8 @@ public class Baddie  {
 		smBaddies = csMain.smBaddies;
 
 		if (main.playMode == PlayMode.HD) {
-			flyingMaxY = f.Int(main.screenHeight-20); // highest a baddie can go when flying
-			flyingMinY = f.Int(main.screenHeight-170); // lowest a baddie can go when flying
+			flyingMaxY = Util.Int(main.screenHeight-20); // highest a baddie can go when flying
+			flyingMinY = Util.Int(main.screenHeight-170); // lowest a baddie can go when flying
 		}
 	
 	}
@@ -456,7 +456,7 @@ public class Baddie  {
 		  		donehit = false;
 		  		gotbreak = false;
 		  		gotshield = false;
-		  		getcol = tex.GetPixel(f.Int(uvCollisionX), f.Int(uvCollisionY));
+		  		getcol = tex.GetPixel(Util.Int(uvCollisionX), Util.Int(uvCollisionY));
 
 			  	// With debugSetPixel set, even transparent pixels are classified so that every
 			  	// sample gets painted.
@@ -549,7 +549,7 @@ public class Baddie  {
 			  	if (debugSetPixel==true)
 			  	{
 			  	  // mark pixel colored based on collision flag
-			  	  tex.SetPixel(f.Int(uvCollisionX), f.Int(uvCollisionY), setcol);
+			  	  tex.SetPixel(Util.Int(uvCollisionX), Util.Int(uvCollisionY), setcol);
 				  // Uploads each marked pixel to the GPU at once. This costs a lot and only runs
 				  // in debug mode.
 				  tex.Apply(false);
@@ -893,7 +893,7 @@ public class Baddie  {
 			xPos += 10;
 			if (xPos > main.screenWidth-1) xPos = main.screenWidth-1;
 			if (flying == true) soBaddie.MoveXInt(xPos, true);
-			else soBaddie.MoveXYInt(xPos, GetGroundHeight(f.Int(xPos), soBaddie), true);
+			else soBaddie.MoveXYInt(xPos, GetGroundHeight(Util.Int(xPos), soBaddie), true);
 
 			// attacking stops when hit, and just flings back (if not down at the tower)
 			if (bStopWalking == true)
@@ -1101,8 +1101,8 @@ public class Baddie  {
 		
 		// Beyond the right edge, the height of the last terrain column is used, so an off-screen x
 		// never indexes past the end of terrainHeights.
-		if (soBaddie.trnMain.position.x > main.screenWidth - 1) terrainYPos = main.terrainHeights[f.Int(main.screenWidth - 1)]; // to avoid a little ways offscren going negative crash
-		else terrainYPos = main.terrainHeights[f.Int(soBaddie.trnMain.position.x)];
+		if (soBaddie.trnMain.position.x > main.screenWidth - 1) terrainYPos = main.terrainHeights[Util.Int(main.screenWidth - 1)]; // to avoid a little ways offscren going negative crash
+		else terrainYPos = main.terrainHeights[Util.Int(soBaddie.trnMain.position.x)];
 		// The sprite's centre sits half its scaled height above the terrain. The scale uses x,
 		// which matches y because ScaleXY sets both. The -2 puts the feet on the dirt.
 		groundYPos = terrainYPos + soBaddie.sprMain.height/2*soBaddie.trnMain.localScale.x-2; //-2 to make standardize all hits being on the dirt instead of the grass
@@ -1116,8 +1116,8 @@ public class Baddie  {
 	  	if (attacking) return;
 		if (bStopWalking) return;
 		
-		if (soBaddie.trnMain.position.x + aheadOf > main.screenWidth - 1) terrainYPos = main.terrainHeights[f.Int(main.screenWidth - 1)]; // to avoid a little ways offscren going negative crash
-		else terrainYPos = main.terrainHeights[f.Int(soBaddie.trnMain.position.x + aheadOf)];
+		if (soBaddie.trnMain.position.x + aheadOf > main.screenWidth - 1) terrainYPos = main.terrainHeights[Util.Int(main.screenWidth - 1)]; // to avoid a little ways offscren going negative crash
+		else terrainYPos = main.terrainHeights[Util.Int(soBaddie.trnMain.position.x + aheadOf)];
 		groundYPos = terrainYPos + soBaddie.sprMain.height/2*soBaddie.trnMain.localScale.x-2; //-2 to make standardize all hits being on dirt instead of grass
 
 		if (flying == false)
@@ -1250,7 +1250,7 @@ public class Baddie  {
 		if (walkSpeed > 0) // still moving toward the tower
 		{
 			xPos = soBaddie.trnMain.position.x + -(walkSpeed / walkFPS);
-			soBaddie.MoveXYInt(f.Int(xPos), GetGroundHeight(f.Int(xPos), soBaddie), true);
+			soBaddie.MoveXYInt(Util.Int(xPos), GetGroundHeight(Util.Int(xPos), soBaddie), true);
 		}
 		
 		// small chance to start a charge, or always charge when close
@@ -1301,7 +1301,7 @@ public class Baddie  {
 
 			up--;
 			WalkAll(); // does com stuff like figure the terrain underneath them
-			if (soBaddie.trnMain.position.y+up < GetGroundHeight(f.Int(soBaddie.trnMain.position.x), soBaddie)) up = 0;
+			if (soBaddie.trnMain.position.y+up < GetGroundHeight(Util.Int(soBaddie.trnMain.position.x), soBaddie)) up = 0;
 			
 			// move in an arc up into the sky while spinning around like in a hammer toss
 			// move them slightly to the right so its different than baddies simply running into tower
@@ -1325,7 +1325,7 @@ public class Baddie  {
 		UpdateBossHPBar();
 		
 		xPos = soBaddie.trnMain.position.x + -(walkSpeed / walkFPS);
-		soBaddie.MoveXYInt(f.Int(xPos), GetGroundHeight(f.Int(xPos), soBaddie), true);
+		soBaddie.MoveXYInt(Util.Int(xPos), GetGroundHeight(Util.Int(xPos), soBaddie), true);
 
 		// going between 225 and 425, reverse walk if goes past or this is a flinged object
 		int dustBackupRand = Random.Range(1, 50);
@@ -1382,8 +1382,8 @@ public class Baddie  {
 		
 			// hit the ground if down to it
 			float iTPos = 0f;
-			if (soBaddie.trnMain.position.x > main.screenWidth - 1) iTPos = main.terrainHeights[f.Int(main.screenWidth - 1)]; // to avoid a little ways offscren going negative crash
-			else iTPos = main.terrainHeights[f.Int(soBaddie.trnMain.position.x)];
+			if (soBaddie.trnMain.position.x > main.screenWidth - 1) iTPos = main.terrainHeights[Util.Int(main.screenWidth - 1)]; // to avoid a little ways offscren going negative crash
+			else iTPos = main.terrainHeights[Util.Int(soBaddie.trnMain.position.x)];
 			iTPos = iTPos + soBaddie.sprMain.height/2*soBaddie.trnMain.localScale.x-2; //-2 to make standardize all hits being on the dirt instead of the grass
 
 			// in the air and fling, stop down y pos
@@ -1467,8 +1467,8 @@ public class Baddie  {
 			}
 			up--;
 			float iTPos = 0f;
-			if (spawn.soBaddie.trnMain.position.x > main.screenWidth - 1) iTPos = main.terrainHeights[f.Int(main.screenWidth - 1)]; // to avoid a little ways offscren going negative crash
-			else iTPos = main.terrainHeights[f.Int(spawn.soBaddie.trnMain.position.x)];
+			if (spawn.soBaddie.trnMain.position.x > main.screenWidth - 1) iTPos = main.terrainHeights[Util.Int(main.screenWidth - 1)]; // to avoid a little ways offscren going negative crash
+			else iTPos = main.terrainHeights[Util.Int(spawn.soBaddie.trnMain.position.x)];
 			iTPos = iTPos + spawn.soBaddie.sprMain.height/2*spawn.soBaddie.trnMain.localScale.x-2; //-2 to make standardize all hits being on the dirt instead of the grass
 
 			// in the air and fling, stop down y pos
@@ -1521,11 +1521,11 @@ public class Baddie  {
 		xPos = soBaddie.trnMain.position.x + -(walkSpeed / walkFPS);
 		if(attacking == false && bStopWalking == false)
 		{
-			soBaddie.MoveXYInt(f.Int(xPos), GetGroundHeight(f.Int(xPos), soBaddie), true);
+			soBaddie.MoveXYInt(Util.Int(xPos), GetGroundHeight(Util.Int(xPos), soBaddie), true);
 		}	
 		if(bStopWalking == true && attacking == false)
 		{
-			soBaddie.MoveXYInt(soBaddie.trnMain.position.x +(10), GetGroundHeight(f.Int(soBaddie.trnMain.position.x+10), soBaddie), true);
+			soBaddie.MoveXYInt(soBaddie.trnMain.position.x +(10), GetGroundHeight(Util.Int(soBaddie.trnMain.position.x+10), soBaddie), true);
 			// After its throw, the yeti backs off 10 units per step until it reaches a random x
 			// from 420 to 474, then walks in again. Below x 180 it stops and attacks.
 			if(soBaddie.trnMain.position.x >= Random.Range(420,475))
@@ -1562,7 +1562,7 @@ public class Baddie  {
 			// While rolling and after a boulder, Rocky walks left to x 200, then the in/out coroutine is started.
 			if(soBaddie.trnMain.position.x > 200)
 			{
-				soBaddie.MoveXYInt(f.Int(xPos), GetGroundHeight(f.Int(xPos), soBaddie), true);
+				soBaddie.MoveXYInt(Util.Int(xPos), GetGroundHeight(Util.Int(xPos), soBaddie), true);
 			}
 			else
 			{
@@ -1612,14 +1612,14 @@ public class Baddie  {
 		{
 			main.gameAudio.PlaySound(SoundFX.rvRockyEmerge);
 			bossState = BossState.emergingGround;
-			soDirt.MoveXY(soBaddie.trnMain.position.x, GetGroundHeight(f.Int(soBaddie.trnMain.position.x), soBaddie)-20, true);
+			soDirt.MoveXY(soBaddie.trnMain.position.x, GetGroundHeight(Util.Int(soBaddie.trnMain.position.x), soBaddie)-20, true);
 
 			for (int i = 40; i > 0; i--)
 			{
 				if (soBaddie==null) yield break;
 
 				soBaddie.ChangeUVMap(146, i*4, 0, 627);
-				soBaddie.MoveXYInt(soBaddie.trnMain.position.x, GetGroundHeight(f.Int(soBaddie.trnMain.position.x), soBaddie)-5, true);
+				soBaddie.MoveXYInt(soBaddie.trnMain.position.x, GetGroundHeight(Util.Int(soBaddie.trnMain.position.x), soBaddie)-5, true);
 
 				yield return new WaitForSeconds(.015f);
 			}
@@ -1660,7 +1660,7 @@ public class Baddie  {
 		int rot = 0;
 
 		// start the boulder just in front of the boss
-		soRock.MoveXY(soBaddie.trnMain.position.x-50, GetGroundHeight(f.Int(soBaddie.trnMain.position.x-50), soBaddie)-80, true);
+		soRock.MoveXY(soBaddie.trnMain.position.x-50, GetGroundHeight(Util.Int(soBaddie.trnMain.position.x-50), soBaddie)-80, true);
 		soRock.zorder = 100000;
 		soRock.sprMain.SetDrawLayer(100000);
 
@@ -1669,7 +1669,7 @@ public class Baddie  {
 		{
 			if (soRock==null) yield break; // game ended
 
-			soRock.MoveXY(soRock.trnMain.position.x-5, GetGroundHeight(f.Int(soRock.trnMain.position.x-5), soBaddie)-80, true);
+			soRock.MoveXY(soRock.trnMain.position.x-5, GetGroundHeight(Util.Int(soRock.trnMain.position.x-5), soBaddie)-80, true);
 			soRock.Rotate(rot, true);
 			rot += 20;
 
@@ -1688,8 +1688,8 @@ public class Baddie  {
 		float terYPos;
 		// Any x outside the screen, on either side, uses the last terrain column, so the array
 		// index stays in range.
-		if (x > main.screenWidth - 1 || x < 0) terYPos = main.terrainHeights[f.Int(main.screenWidth - 1)]; // to avoid a little ways offscren going negative crash
-		else terYPos = main.terrainHeights[f.Int(x)];
+		if (x > main.screenWidth - 1 || x < 0) terYPos = main.terrainHeights[Util.Int(main.screenWidth - 1)]; // to avoid a little ways offscren going negative crash
+		else terYPos = main.terrainHeights[Util.Int(x)];
 		terYPos = terYPos + soB.sprMain.height/2*soB.trnMain.localScale.x-2; //-2 to make standardize all hits being on the dirt instead of the grass
 
 		// custom 'offsets' per baddie so they look like they are standing on the ground and not floating
@@ -1703,7 +1703,7 @@ public class Baddie  {
 			case BaddieType.lvDevilPig: terYPos = terYPos - 12; break;
 		}
 
-		return f.Int(terYPos);
+		return Util.Int(terYPos);
 	}
 
 // Devil Pig (LV Level)
@@ -1743,7 +1743,7 @@ public class Baddie  {
 			xPos = soBaddie.trnMain.position.x + -(walkSpeed / walkFPS);
 			if(soBaddie.trnMain.position.x > 250)
 			{
-				soBaddie.MoveXYInt(f.Int(xPos), GetGroundHeight(f.Int(xPos), soBaddie), true);
+				soBaddie.MoveXYInt(Util.Int(xPos), GetGroundHeight(Util.Int(xPos), soBaddie), true);
 			}
 			else
 			{
@@ -1793,7 +1793,7 @@ public class Baddie  {
 		Baddie spike = main.gameLevel.BaddiesAddSingle(BaddieType.lvSpikeShield);
 		// The spike is placed 70 units in front of the pig and grows 4 rows per step for 50 steps,
 		// up to 200. It stays 0.8 s, then shrinks back.
-		int x = f.Int(soBaddie.trnMain.position.x - 70);
+		int x = Util.Int(soBaddie.trnMain.position.x - 70);
 
 		spike.soBaddie.ChangeUVMap(64, 0, 576, 207);
 
@@ -1857,7 +1857,7 @@ public class Baddie  {
 			yield return new WaitForSeconds(0.03f);
 		}
 
-		int x = Random.Range(350, f.Int(main.screenWidth));
+		int x = Random.Range(350, Util.Int(main.screenWidth));
 		soBaddie.MoveXYInt(x, GetGroundHeight(x, soBaddie) - 12, true);
 
 		yield return new WaitForSeconds(0.5f);
@@ -2153,12 +2153,12 @@ public class Baddie  {
 		soBossHPBack = new SpriteObject();
 		soBossHPBack.Init(main,main.smUI);
 		soBossHPBack.CreateSprite("BossHPBack",84, 10 ,312,64, 
-                                          f.Int(soBaddie.trnMain.position.x), f.Int(soBaddie.trnMain.position.y-80), 1);
+                                          Util.Int(soBaddie.trnMain.position.x), Util.Int(soBaddie.trnMain.position.y-80), 1);
 
 		soBossHPOverlay = new SpriteObject();
 		soBossHPOverlay.Init(main,main.smUI);
 		soBossHPOverlay.CreateSprite("BossHPOverlay",84, 10, 312,54, 
-                                             f.Int(soBaddie.trnMain.position.x), f.Int(soBaddie.trnMain.position.y-80), 2);
+                                             Util.Int(soBaddie.trnMain.position.x), Util.Int(soBaddie.trnMain.position.y-80), 2);
 		soBossHPOverlay.zorder = 100;
 		soBossHPOverlay.sprMain.SetDrawLayer(100);
 	}
@@ -2181,7 +2181,7 @@ public class Baddie  {
 		// The shrunk bar is shifted left by half the lost width, (84-42)/2 = 21 in the example
 		// above, so its left edge stays fixed.
 		soBossHPOverlay.MoveXY(soBaddie.trnMain.position.x-((maxWidth-percent)/2) + 2, soBaddie.trnMain.position.y+79, true);
-		soBossHPOverlay.ChangeUVMap(f.Int(percent), soBossHPOverlay.screenHeight, 312, 54);
+		soBossHPOverlay.ChangeUVMap(Util.Int(percent), soBossHPOverlay.screenHeight, 312, 54);
 		
 	}
 

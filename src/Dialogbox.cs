@@ -259,14 +259,14 @@ public class DialogBox {
     public void DialogText(string str, float x, float y, bool clear) {
         sDlgText1 = str;
         if (soStoreBBBalance == null) {
-            bf.DisplayString(str, f.Int(x), f.Int(y), new Color(1, 1, 1), clear);
+            bf.DisplayString(str, Util.Int(x), Util.Int(y), new Color(1, 1, 1), clear);
         }
     }
 
     void DialogText2(string str, float x, float y, bool clear) {
         sDlgText2 = str;
         if (soStoreBBBalance == null) {
-            bf2.DisplayString(str, f.Int(x), f.Int(y), new Color(1, 1, 1), clear);
+            bf2.DisplayString(str, Util.Int(x), Util.Int(y), new Color(1, 1, 1), clear);
         }
     }
 
@@ -446,42 +446,42 @@ public class DialogBox {
         accuracyString = string.Format("{0:0}%", accuracy * 100);
         // The first hit of a combo earns nothing, so a best combo of 4 gives 3 * 1032 = 3096
         // before the level modifier.
-        highesthitScore = (main.gameLevel.highesthits - 1) * f.Int(1032);
+        highesthitScore = (main.gameLevel.highesthits - 1) * Util.Int(1032);
 
 
-        hitscore = main.gameLevel.totalhits * f.Int(343);
-        missedscore = main.gameLevel.misses * f.Int(343);
+        hitscore = main.gameLevel.totalhits * Util.Int(343);
+        missedscore = main.gameLevel.misses * Util.Int(343);
 
-        accuracyScore = f.Int(f.Int(10321) * (accuracy * 100));
+        accuracyScore = Util.Int(Util.Int(10321) * (accuracy * 100));
 
-        healthScore = f.Int(f.Int(312) * (healthLeft * 100));
-        goldScore = f.Int((main.gameLevel.gold - main.gameLevel.startgold) * f.Int(52));
-        pandamaniascore = f.Int(main.gameLevel.pandamaniaused * f.Int(5000));
-        bullseyeScore = f.Int(main.gameLevel.totalbullseye * f.Int(832));
-        airtimeScore = f.Int(main.gameLevel.totalairtimes * f.Int(932));
-        runningScore = f.Int(main.gameLevel.totalrunning * f.Int(731));
-        shotdownScore = f.Int(main.gameLevel.totalshotdown * f.Int(532));
-        shieldhitScore = f.Int(main.gameLevel.totalshieldhits * f.Int(632));
-        towerdamageScore = f.Int((main.gameLevel.towerHitPointsMax - main.gameLevel.towerHitPoints) * f.Int(211));
+        healthScore = Util.Int(Util.Int(312) * (healthLeft * 100));
+        goldScore = Util.Int((main.gameLevel.gold - main.gameLevel.startgold) * Util.Int(52));
+        pandamaniascore = Util.Int(main.gameLevel.pandamaniaused * Util.Int(5000));
+        bullseyeScore = Util.Int(main.gameLevel.totalbullseye * Util.Int(832));
+        airtimeScore = Util.Int(main.gameLevel.totalairtimes * Util.Int(932));
+        runningScore = Util.Int(main.gameLevel.totalrunning * Util.Int(731));
+        shotdownScore = Util.Int(main.gameLevel.totalshotdown * Util.Int(532));
+        shieldhitScore = Util.Int(main.gameLevel.totalshieldhits * Util.Int(632));
+        towerdamageScore = Util.Int((main.gameLevel.towerHitPointsMax - main.gameLevel.towerHitPoints) * Util.Int(211));
 
         // Accuracy and health keep the full modifier, while every other part is scaled and then
         // halved.
-        accuracyScore = f.Int(accuracyScore * levelModifier);
-        healthScore = f.Int(healthScore * levelModifier);
-        highesthitScore = f.Int(highesthitScore * levelModifier) / 2;
-        hitscore = f.Int(hitscore * levelModifier) / 2;
-        missedscore = f.Int(missedscore * levelModifier) / 2;
-        goldScore = f.Int(goldScore * levelModifier) / 2;
-        pandamaniascore = f.Int(pandamaniascore * levelModifier) / 2;
-        bullseyeScore = f.Int(bullseyeScore * levelModifier) / 2;
-        airtimeScore = f.Int(airtimeScore * levelModifier) / 2;
-        runningScore = f.Int(runningScore * levelModifier) / 2;
-        shotdownScore = f.Int(shotdownScore * levelModifier) / 2;
-        shieldhitScore = f.Int(shieldhitScore * levelModifier) / 2;
-        towerdamageScore = f.Int(towerdamageScore * levelModifier) / 2;
+        accuracyScore = Util.Int(accuracyScore * levelModifier);
+        healthScore = Util.Int(healthScore * levelModifier);
+        highesthitScore = Util.Int(highesthitScore * levelModifier) / 2;
+        hitscore = Util.Int(hitscore * levelModifier) / 2;
+        missedscore = Util.Int(missedscore * levelModifier) / 2;
+        goldScore = Util.Int(goldScore * levelModifier) / 2;
+        pandamaniascore = Util.Int(pandamaniascore * levelModifier) / 2;
+        bullseyeScore = Util.Int(bullseyeScore * levelModifier) / 2;
+        airtimeScore = Util.Int(airtimeScore * levelModifier) / 2;
+        runningScore = Util.Int(runningScore * levelModifier) / 2;
+        shotdownScore = Util.Int(shotdownScore * levelModifier) / 2;
+        shieldhitScore = Util.Int(shieldhitScore * levelModifier) / 2;
+        towerdamageScore = Util.Int(towerdamageScore * levelModifier) / 2;
         // The sum uses ten of the parts; missedscore, shieldhitScore and towerdamageScore are
         // worked out but do not enter the total.
-        score = f.Int(highesthitScore + hitscore + accuracyScore + goldScore + pandamaniascore + bullseyeScore +
+        score = Util.Int(highesthitScore + hitscore + accuracyScore + goldScore + pandamaniascore + bullseyeScore +
             airtimeScore + runningScore + shotdownScore + healthScore);
         // Dividing by levelModifier removes the land scaling again, so the stars compare play
         // against one fixed reference for every land. For example, a score of 421097 at modifier
@@ -493,16 +493,16 @@ public class DialogBox {
         // Stars by percent of the reference: under 40 is 1 star, 40 to 69 is 2, 70 to 89 is 3, and
         // 90 or more is 4. The checks run in rising order, so the last match wins.
         rating = 1;
-        if (f.Int(bestScorePercent * 100) >= 0) {
+        if (Util.Int(bestScorePercent * 100) >= 0) {
             rating = 1;
         }
-        if (f.Int(bestScorePercent * 100) >= 40) {
+        if (Util.Int(bestScorePercent * 100) >= 40) {
             rating = 2;
         }
-        if (f.Int(bestScorePercent * 100) >= 70) {
+        if (Util.Int(bestScorePercent * 100) >= 70) {
             rating = 3;
         }
-        if (f.Int(bestScorePercent * 100) >= 90) {
+        if (Util.Int(bestScorePercent * 100) >= 90) {
             rating = 4;
         }
         txtTmp1 = new BitmapFont();
@@ -522,8 +522,8 @@ public class DialogBox {
             main.PlayerPrefsCrypt_SetInt(string.Empty + main.slot + main.gameLevel.level + "totalhits" , main.gameLevel.totalhits);
             main.PlayerPrefsCrypt_SetInt(string.Empty + main.slot + main.gameLevel.level + "totalmisses" , main.gameLevel.misses);
             main.PlayerPrefsCrypt_SetInt(string.Empty + main.slot + main.gameLevel.level +"hits" , main.gameLevel.totalhits);
-            main.PlayerPrefsCrypt_SetInt(string.Empty + main.slot + main.gameLevel.level +"accuracy" , f.Int(accuracy * 100));
-            main.PlayerPrefsCrypt_SetInt(string.Empty + main.slot + main.gameLevel.level + "healthLeft" , f.Int(healthLeft * 100));
+            main.PlayerPrefsCrypt_SetInt(string.Empty + main.slot + main.gameLevel.level +"accuracy" , Util.Int(accuracy * 100));
+            main.PlayerPrefsCrypt_SetInt(string.Empty + main.slot + main.gameLevel.level + "healthLeft" , Util.Int(healthLeft * 100));
             main.PlayerPrefsCrypt_SetInt(string.Empty + main.slot + main.gameLevel.level +"gold" , (main.gameLevel.gold - main.gameLevel.startgold));
             main.PlayerPrefsCrypt_SetInt(string.Empty + main.slot + main.gameLevel.level +"pandamanias" , main.gameLevel.pandamaniaused);
             main.PlayerPrefsCrypt_SetInt(string.Empty + main.slot + main.gameLevel.level + "totalbullseyes" , main.gameLevel.totalbullseye);
@@ -531,7 +531,7 @@ public class DialogBox {
             main.PlayerPrefsCrypt_SetInt(string.Empty + main.slot + main.gameLevel.level + "totalrunning" , main.gameLevel.totalrunning);
             main.PlayerPrefsCrypt_SetInt(string.Empty + main.slot + main.gameLevel.level + "totalshotdown" , main.gameLevel.totalshotdown);
             main.PlayerPrefsCrypt_SetInt(string.Empty + main.slot + main.gameLevel.level + "totalblocked" , main.gameLevel.totalshieldhits);
-            main.PlayerPrefsCrypt_SetInt(string.Empty + main.slot + main.gameLevel.level + "towerdamage" , 100 - f.Int(((float)main.gameLevel.towerHitPoints / (float)main.gameLevel.towerHitPointsMax) * 100));
+            main.PlayerPrefsCrypt_SetInt(string.Empty + main.slot + main.gameLevel.level + "towerdamage" , 100 - Util.Int(((float)main.gameLevel.towerHitPoints / (float)main.gameLevel.towerHitPointsMax) * 100));
             main.PlayerPrefsCrypt_SetInt(string.Empty + main.slot + main.gameLevel.level + "score" , score);
             main.PlayerPrefsCrypt_SetInt(string.Empty + main.slot + main.gameLevel.level + "rating" , rating);
         }
@@ -1162,7 +1162,7 @@ public class DialogBox {
             for (int n = 0; n < main.baddieList.Count; n++) {
                 Baddie baddie = (Baddie)main.baddieList[n];
                 if (baddie.boss) {
-                    percent = 100 - f.Int(((float)baddie.hitpoints / (float)baddie.maxhitpoints) * 100);
+                    percent = 100 - Util.Int(((float)baddie.hitpoints / (float)baddie.maxhitpoints) * 100);
                     break;
                 }
             }
@@ -2235,7 +2235,7 @@ public class DialogBox {
         level++;
         switch (level) {
             case 1:
-                return "Brrrrr. Trap enemies in a block of ice for " + f.Int(main.gameLevel.GetDPSTotalDuration(ArrowType.frost, main.gameLevel.frostLevel + 1)) + " seconds, slowly freezing them.";
+                return "Brrrrr. Trap enemies in a block of ice for " + Util.Int(main.gameLevel.GetDPSTotalDuration(ArrowType.frost, main.gameLevel.frostLevel + 1)) + " seconds, slowly freezing them.";
             case 2:
                 return "Brrrrr. Trap enemies in a block of ice for " + main.gameLevel.GetDPSTotalDuration(ArrowType.frost, main.gameLevel.frostLevel + 1) + " seconds, slowly freezing them.";
             case 3:

@@ -97,7 +97,7 @@ public class GameFeedback
 			clr=new Color(1,0,0);
 		}
 			
-		main.gameLevel.bitmapFont.RenderStringSprites(damage.ToString(),f.Int(xy.x-15),f.Int(main.screenHeight-xy.y-25),clr, letters);
+		main.gameLevel.bitmapFont.RenderStringSprites(damage.ToString(),Util.Int(xy.x-15),Util.Int(main.screenHeight-xy.y-25),clr, letters);
 		
 		int i=0;
 		// Twenty rounds of lifting each letter 2 units, so every letter rises 40 in all. Each

@@ -1818,25 +1818,25 @@ public class GameLevel
         if (levelnew <= 2) levelnew = 3;
         else if (levelnew <= 5) levelnew = 5;
 
-        total = f.Int(baseLevel + baseLevel * 0.9f * (levelnew * 1.5f - 1));
+        total = Util.Int(baseLevel + baseLevel * 0.9f * (levelnew * 1.5f - 1));
         totalbaddies = total;
         baddiesSpawned = 0;
         // Early absolute levels are shortened: level 1 to a quarter, levels 2 to 4 to half.
         if (level == 1)
         {
-            total = f.Int((float)(total) * 0.25f);
+            total = Util.Int((float)(total) * 0.25f);
         }
         else if (level <= 4)
         {
-            total = f.Int((float)(total) * 0.5f);
+            total = Util.Int((float)(total) * 0.5f);
         }
         if (level == 18)
         {
-            total = f.Int((float)(total) * 0.7f);
+            total = Util.Int((float)(total) * 0.7f);
         }
         if (level == 19)
         {
-            total = f.Int((float)(total) * 0.8f);
+            total = Util.Int((float)(total) * 0.8f);
         }
         switch (gameLand)
         {
@@ -2036,8 +2036,8 @@ public class GameLevel
         totalbaddies = baddieQueue.Count;
         // 10% become champions and 5% become 2x champions. Level 2 forces 2 champions; level 4
         // uses only 2x champions.
-        totalchamps = f.Int(totalbaddies * 0.1f);
-        totalchamps2x = f.Int(totalbaddies * 0.05f);
+        totalchamps = Util.Int(totalbaddies * 0.1f);
+        totalchamps2x = Util.Int(totalbaddies * 0.05f);
         if (level == 2)
         {
             totalchamps = 2;
@@ -2052,12 +2052,12 @@ public class GameLevel
         {
             // Every champAdd-th spawn is a champion. A count of zero leaves the spacing at 0,
             // which turns champions off.
-            champAdd = f.Int(totalbaddies / totalchamps);
+            champAdd = Util.Int(totalbaddies / totalchamps);
         }
         champAdd2x = 0;
         if (totalchamps2x > 0)
         {
-            champAdd2x = f.Int(totalbaddies / totalchamps2x);
+            champAdd2x = Util.Int(totalbaddies / totalchamps2x);
         }
     }
     public int totalbaddies;
@@ -2294,13 +2294,13 @@ public class GameLevel
         switch (hint)
         {
             case Hint.charged:
-                soHint.CreateSprite("hint" + hint.ToString(), 386, 86, 499, 270, 80, f.Int(main.screenHeight - aimArrow.soPanda.trnMain.position.y - 25f), 5);
+                soHint.CreateSprite("hint" + hint.ToString(), 386, 86, 499, 270, 80, Util.Int(main.screenHeight - aimArrow.soPanda.trnMain.position.y - 25f), 5);
                 break;
             case Hint.pandamania:
-                soHint.CreateSprite("hint" + hint.ToString(), 366, 104, 521, 359, 55, f.Int(main.screenHeight - 145), 5);
+                soHint.CreateSprite("hint" + hint.ToString(), 366, 104, 521, 359, 55, Util.Int(main.screenHeight - 145), 5);
                 break;
             case Hint.champ:
-                soHint.CreateSprite("hint" + hint.ToString(), 302, 70, 522, 199, 100, f.Int(main.screenHeight - 230), 5);
+                soHint.CreateSprite("hint" + hint.ToString(), 302, 70, 522, 199, 100, Util.Int(main.screenHeight - 230), 5);
                 break;
             case Hint.boss:
                 soHint.CreateSprite("hint" + hint.ToString(), 230, 48, 518, 464, 144, 100, 5);
@@ -2886,7 +2886,7 @@ public class GameLevel
                 pixel.SetColorFromColor(arrColor[y * tex.width + x]);
                 if (pixel.IsEqualTo(rgbPathColor))
                 {
-                    terrainHeights[x] = y - adjust + (iHeight - f.Int(soBackground.sprMain.height));
+                    terrainHeights[x] = y - adjust + (iHeight - Util.Int(soBackground.sprMain.height));
                     // Setting y past the band ends the while loop after the first match.
                     y = end + 1 + adjust;
                     bFound = true;
@@ -4176,7 +4176,7 @@ public class GameLevel
             {
                 fx = 0f;
             }
-            if (v3.y < terrainHeights[f.Int(fx)])
+            if (v3.y < terrainHeights[Util.Int(fx)])
             {
                 break;
             }
@@ -4199,9 +4199,9 @@ public class GameLevel
         fx = v3End.x;
         if (fx <= 479 && fx >= 0)
         {
-            if (v3End.y < terrainHeights[f.Int(fx)])
+            if (v3End.y < terrainHeights[Util.Int(fx)])
             {
-                v3End = new Vector3(v3End.x, terrainHeights[f.Int(fx)], v3End.z);
+                v3End = new Vector3(v3End.x, terrainHeights[Util.Int(fx)], v3End.z);
             }
         }
 
@@ -4249,7 +4249,7 @@ public class GameLevel
             {
                 fx = 0;
             }
-            if (v3.y < terrainHeights[f.Int(fx)])
+            if (v3.y < terrainHeights[Util.Int(fx)])
             {
                 break;
             }
@@ -4290,7 +4290,7 @@ public class GameLevel
         {
             fx = 0;
         }
-        sunset = new Vector3(fx, terrainHeights[f.Int(fx)], sunset.z);
+        sunset = new Vector3(fx, terrainHeights[Util.Int(fx)], sunset.z);
 
         Vector3 center = (sunrise + sunset) * 0.1f;
         center -= new Vector3(0, 1, 0);
@@ -4363,7 +4363,7 @@ public class GameLevel
             {
                 fx = 0;
             }
-            if (v3.y < terrainHeights[f.Int(fx)])
+            if (v3.y < terrainHeights[Util.Int(fx)])
             {
                 break;
             }
@@ -4537,7 +4537,7 @@ public class GameLevel
         soHealthBar.MoveXYScreenInt(6, 5, true);
         float ww = barWidth - 1;
         soHealthBar.MoveXInt(5 + (ww / 2), true);
-        soHealthBar.ChangeUVMap(f.Int(ww), soHealthBar.screenHeight, 0, 91);
+        soHealthBar.ChangeUVMap(Util.Int(ww), soHealthBar.screenHeight, 0, 91);
     }
 
     public int percentcomplete;
@@ -4688,7 +4688,7 @@ public class GameLevel
             xhp = barWidth * xhp;
         }
         soHealthBar.MoveX(5 + (xhp / 2), true);
-        soHealthBar.ChangeUVMap(f.Int(xhp), soHealthBar.screenHeight, 0, 91);
+        soHealthBar.ChangeUVMap(Util.Int(xhp), soHealthBar.screenHeight, 0, 91);
     }
 
     int hpdamage;
@@ -4754,11 +4754,11 @@ public class GameLevel
         int rot1 = 20;
         int rot2 = 40;
         int rot3 = 60;
-        for (int i = f.Int(soTower.sprMain.height / 2); i > 0; i--)
+        for (int i = Util.Int(soTower.sprMain.height / 2); i > 0; i--)
         {
-            float tpos = main.terrainHeights[f.Int(soTower.trnMain.position.x)];
+            float tpos = main.terrainHeights[Util.Int(soTower.trnMain.position.x)];
             tpos = tpos + ((soTower.sprMain.height / 2) * soTower.trnMain.localScale.x) - (2f);
-            soTower.ChangeUVMap(f.Int(soTower.sprMain.width), i * 2, soTower.texX, soTower.texY);
+            soTower.ChangeUVMap(Util.Int(soTower.sprMain.width), i * 2, soTower.texX, soTower.texY);
             int off = 0;
             soTower.MoveXYInt(soTower.trnMain.position.x - off, tpos - (10f), true);
             aimArrow.soPanda.Rotate(rot1 + UnityEngine.Random.Range(-25, 45), true);
@@ -4892,7 +4892,7 @@ public class GameLevel
     /// </summary>
     public void CalcPercentComplete()
     {
-        percentcomplete = f.Int(100f - (((baddieQueue.Count + main.baddieList.Count) / (float)totalbaddies) * 100f));
+        percentcomplete = Util.Int(100f - (((baddieQueue.Count + main.baddieList.Count) / (float)totalbaddies) * 100f));
         if (percentcomplete > 99)
         {
             percentcomplete = 99;
@@ -5025,7 +5025,7 @@ public class GameLevel
             }
             if (main.playMode == PlayMode.HD)
             {
-                iPandamaniaArrows = f.Int(iPandamaniaArrows * 2f);
+                iPandamaniaArrows = Util.Int(iPandamaniaArrows * 2f);
             }
             if (btnPandamania == null)
             {
@@ -5199,8 +5199,8 @@ public class GameLevel
 
             int xTo = main.screenWidth - 150;
             int yTo = main.screenHeight - arrowBar.soArrowBG.screenY - 15;
-            int xFrom = f.Int(b.soBaddie.trnMain.position.x);
-            int yFrom = f.Int(b.soBaddie.trnMain.position.y + 50);
+            int xFrom = Util.Int(b.soBaddie.trnMain.position.x);
+            int yFrom = Util.Int(b.soBaddie.trnMain.position.y + 50);
             btnPandamania.soNormal.MoveXY(xFrom, yFrom, true);
             if (iPandamaniaLevel >= 2)
             {
@@ -5323,12 +5323,12 @@ public class GameLevel
             totalhits += 1;
         }
         highesthits = hits;
-        misses = f.Int(UnityEngine.Random.Range(main.baddieList.Count * 0.05f, main.baddieList.Count * 0.2f));
-        pandamaniaused = f.Int(UnityEngine.Random.Range(main.baddieList.Count * 0.05f, main.baddieList.Count * 0.1f));
-        totalbullseye = f.Int(UnityEngine.Random.Range(main.baddieList.Count * 0.1f, main.baddieList.Count * 0.3f));
-        totalairtimes = f.Int(UnityEngine.Random.Range(main.baddieList.Count * 0.01f, main.baddieList.Count * 0.1f));
-        totalrunning = f.Int(UnityEngine.Random.Range(main.baddieList.Count * 0.01f, main.baddieList.Count * 0.1f));
-        totalshotdown = f.Int(UnityEngine.Random.Range(main.baddieList.Count * 0.01f, main.baddieList.Count * 0.1f));
+        misses = Util.Int(UnityEngine.Random.Range(main.baddieList.Count * 0.05f, main.baddieList.Count * 0.2f));
+        pandamaniaused = Util.Int(UnityEngine.Random.Range(main.baddieList.Count * 0.05f, main.baddieList.Count * 0.1f));
+        totalbullseye = Util.Int(UnityEngine.Random.Range(main.baddieList.Count * 0.1f, main.baddieList.Count * 0.3f));
+        totalairtimes = Util.Int(UnityEngine.Random.Range(main.baddieList.Count * 0.01f, main.baddieList.Count * 0.1f));
+        totalrunning = Util.Int(UnityEngine.Random.Range(main.baddieList.Count * 0.01f, main.baddieList.Count * 0.1f));
+        totalshotdown = Util.Int(UnityEngine.Random.Range(main.baddieList.Count * 0.01f, main.baddieList.Count * 0.1f));
     }
 
     /// <summary>
@@ -5376,21 +5376,21 @@ public class GameLevel
         txt.textJustify = TextJustify.center;
         txt.VCenter = true;
         int percent = 0;
-        int y = main.screenHeight - f.Int(aimArrow.soPanda.trnMain.position.y - 25f);
+        int y = main.screenHeight - Util.Int(aimArrow.soPanda.trnMain.position.y - 25f);
         if (ht == HitText.remaining)
         {
-            percent = f.Int(100 - ((baddieQueue.Count / (float)totalbaddies) * 100));
+            percent = Util.Int(100 - ((baddieQueue.Count / (float)totalbaddies) * 100));
         }
         switch (ht)
         {
             case HitText.hit:
-                txt.DisplayString("Combo:" + hits, f.Int(aimArrow.soPanda.trnMain.position.x), y, new Color(1, 1, 1), true);
+                txt.DisplayString("Combo:" + hits, Util.Int(aimArrow.soPanda.trnMain.position.x), y, new Color(1, 1, 1), true);
                 break;
             case HitText.miss:
-                txt.DisplayString("Miss", f.Int(aimArrow.soPanda.trnMain.position.x), y, new Color(1, 1, 1), true);
+                txt.DisplayString("Miss", Util.Int(aimArrow.soPanda.trnMain.position.x), y, new Color(1, 1, 1), true);
                 break;
             case HitText.remaining:
-                txt.DisplayString("Level " + percent + "% Complete", f.Int(arrowBar.soMeterStar.trnMain.position.x), main.screenHeight - f.Int(arrowBar.soMeterStar.trnMain.position.y - 30), new Color(1, 1, 0), true);
+                txt.DisplayString("Level " + percent + "% Complete", Util.Int(arrowBar.soMeterStar.trnMain.position.x), main.screenHeight - Util.Int(arrowBar.soMeterStar.trnMain.position.y - 30), new Color(1, 1, 0), true);
                 break;
         }
         if (dlg == null)

@@ -720,7 +720,7 @@ public class MapScreen {
             } else {
               // The star is placed under its button: 35 units down, then raised by half the star
               // texture height.
-              so.MoveXYInt(f.Int(btn.soNormal.trnMain.position.x), f.Int(btn.soNormal.trnMain.position.y+so.texHeight/2-35), true);
+              so.MoveXYInt(Util.Int(btn.soNormal.trnMain.position.x), Util.Int(btn.soNormal.trnMain.position.y+so.texHeight/2-35), true);
             }
             // Only green (state 1) buttons with a rating show stars at load.
             if(btn.tag2 != 1 || starLevel==-1)
