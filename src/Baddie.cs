@@ -124,7 +124,7 @@ public class Baddie  {
 	private float terrainYPos;
 	private float groundYPos;
 	private float yPos;
-	private int rnd;
+	private int stopX;
 	private bool bHopping;
 	private bool bSpikeOut;
 	private int iFrames;
@@ -147,8 +147,8 @@ public class Baddie  {
 		smBaddies = csMain.smBaddies;
 
 		if (main.playMode == PlayMode.HD) {
-			flyingMaxY = Util.Int(main.screenHeight-20); // highest a baddie can go when flying
-			flyingMinY = Util.Int(main.screenHeight-170); // lowest a baddie can go when flying
+			flyingMaxY = main.screenHeight-20; // highest a baddie can go when flying
+			flyingMinY = main.screenHeight-170; // lowest a baddie can go when flying
 		}
 	
 	}
@@ -244,9 +244,9 @@ public class Baddie  {
 		if (bStopWalking == false && boss == false && towerAttack == false && flying == false)
 		{
 			// only stop walking when close enough to the tower
-			rnd = (main.gameLevel.towerRightX + Random.Range(75,200));
+			stopX = (main.gameLevel.towerRightX + Random.Range(75,200));
 
-			if (soBaddie.trnMain.position.x < rnd) bStopWalking = true;
+			if (soBaddie.trnMain.position.x < stopX) bStopWalking = true;
 		}
 
 		attacking = true;
@@ -423,7 +423,7 @@ public class Baddie  {
 		{
 			// gets uv collision pixel starting position
 			tex = (Texture2D)soBaddie.sprMain.manager.material.GetTexture("_MainTex");
-		  	rScale = new Vector2((float)1/soBaddie.trnMain.localScale.x, (float)1/soBaddie.trnMain.localScale.y);
+		  	rScale = new Vector2(1/soBaddie.trnMain.localScale.x, 1/soBaddie.trnMain.localScale.y);
 		  	uvCollisionX = 0f; // reset for this baddie
 		  	uvCollisionY = 0f;
 			uvCollisionYMin = 0f;
@@ -1101,7 +1101,7 @@ public class Baddie  {
 		
 		// Beyond the right edge, the height of the last terrain column is used, so an off-screen x
 		// never indexes past the end of terrainHeights.
-		if (soBaddie.trnMain.position.x > main.screenWidth - 1) terrainYPos = main.terrainHeights[Util.Int(main.screenWidth - 1)]; // to avoid a little ways offscren going negative crash
+		if (soBaddie.trnMain.position.x > main.screenWidth - 1) terrainYPos = main.terrainHeights[main.screenWidth - 1]; // to avoid a little ways offscren going negative crash
 		else terrainYPos = main.terrainHeights[Util.Int(soBaddie.trnMain.position.x)];
 		// The sprite's centre sits half its scaled height above the terrain. The scale uses x,
 		// which matches y because ScaleXY sets both. The -2 puts the feet on the dirt.
@@ -1116,7 +1116,7 @@ public class Baddie  {
 	  	if (attacking) return;
 		if (bStopWalking) return;
 		
-		if (soBaddie.trnMain.position.x + aheadOf > main.screenWidth - 1) terrainYPos = main.terrainHeights[Util.Int(main.screenWidth - 1)]; // to avoid a little ways offscren going negative crash
+		if (soBaddie.trnMain.position.x + aheadOf > main.screenWidth - 1) terrainYPos = main.terrainHeights[main.screenWidth - 1]; // to avoid a little ways offscren going negative crash
 		else terrainYPos = main.terrainHeights[Util.Int(soBaddie.trnMain.position.x + aheadOf)];
 		groundYPos = terrainYPos + soBaddie.sprMain.height/2*soBaddie.trnMain.localScale.x-2; //-2 to make standardize all hits being on dirt instead of grass
 
@@ -1183,10 +1183,10 @@ public class Baddie  {
 	            	}
 
 	            	// flyers can change directions randomly from world 2 on
-				if (flying == true && Random.Range(0, 50) == 0 && (int)main.gameLevel.gameLand >= 2) flyingReverse = !flyingReverse;
+				if (flying == true && Random.Range(0, 50) == 0 && main.gameLevel.gameLand >= GameLand.ice) flyingReverse = !flyingReverse;
 
 				// flyers can switch up/down randomly from world 2 on
-				if (flying == true && Random.Range(0, 50) == 0 && (int)main.gameLevel.gameLand >= 2) flyingUP = !flyingUP;
+				if (flying == true && Random.Range(0, 50) == 0 && main.gameLevel.gameLand >= GameLand.ice) flyingUP = !flyingUP;
 
 				// These limits are checked last, so they override a random flip that would carry
 				// the flyer past its band.
@@ -1216,12 +1216,12 @@ public class Baddie  {
 	  bHopping = true;
 	  
 	  // Rise rate is 1 to 5 per step, so the peak is at most 9×5 = 45 above the ground.
-	  int y = Random.Range (1, 6);
-        for (int yPos = 0; yPos < 20; yPos++)
+	  int iRisePer = Random.Range (1, 6);
+        for (int iStep = 0; iStep < 20; iStep++)
         {
-            if (yPos < 10)
+            if (iStep < 10)
             {
-                if(soBaddie != null) soBaddie.MoveYInt(((groundYPos+(yPos*y))),true); // go up
+                if(soBaddie != null) soBaddie.MoveYInt(((groundYPos+(iStep*iRisePer))),true); // go up
                 yield return new WaitForSeconds(.015f);
             }
             else
@@ -1232,7 +1232,7 @@ public class Baddie  {
  		  	        // remaining loop iterations pass without waiting.
  		  	        if(soBaddie.trnMain.position.y-3 > groundYPos)
 		  	        {
-		  	            soBaddie.MoveYInt(((soBaddie.trnMain.position.y-(y))),true); // come back down
+		  	            soBaddie.MoveYInt(((soBaddie.trnMain.position.y-(iRisePer))),true); // come back down
 		  	            yield return new WaitForSeconds(.015f);
 		  	        }
                 }
@@ -1368,7 +1368,7 @@ public class Baddie  {
 		int iTotalRotation = 0;
 		// The drift per step is -3 to 2, because the int range excludes 3. It is forced to 0 near
 		// the tower so the baddie is never flung past x 125.
-		int iRand = Random.Range(-3,3);
+		int iDrift = Random.Range(-3,3);
 		int iRotPer = -20; // rotate in degrees
 		for (int x = 0; x < 100; x++) // while in the air
 		{
@@ -1381,10 +1381,10 @@ public class Baddie  {
 			up--;
 		
 			// hit the ground if down to it
-			float iTPos = 0f;
-			if (soBaddie.trnMain.position.x > main.screenWidth - 1) iTPos = main.terrainHeights[Util.Int(main.screenWidth - 1)]; // to avoid a little ways offscren going negative crash
-			else iTPos = main.terrainHeights[Util.Int(soBaddie.trnMain.position.x)];
-			iTPos = iTPos + soBaddie.sprMain.height/2*soBaddie.trnMain.localScale.x-2; //-2 to make standardize all hits being on the dirt instead of the grass
+			float terYPos = 0f;
+			if (soBaddie.trnMain.position.x > main.screenWidth - 1) terYPos = main.terrainHeights[main.screenWidth - 1]; // to avoid a little ways offscren going negative crash
+			else terYPos = main.terrainHeights[Util.Int(soBaddie.trnMain.position.x)];
+			terYPos = terYPos + soBaddie.sprMain.height/2*soBaddie.trnMain.localScale.x-2; //-2 to make standardize all hits being on the dirt instead of the grass
 
 			// in the air and fling, stop down y pos
 			if (up == -2)
@@ -1398,7 +1398,7 @@ public class Baddie  {
 				}
 			}
 		
-			if (soBaddie.trnMain.position.y+up < iTPos)  // hit the ground
+			if (soBaddie.trnMain.position.y+up < terYPos)  // hit the ground
 			{
 				up = 0;
 
@@ -1406,8 +1406,8 @@ public class Baddie  {
 			}
 			else
 			{
-				if (soBaddie.trnMain.position.x + iRand < 125f) iRand = 0;
-				soBaddie.MoveXYInt(soBaddie.trnMain.position.x+iRand, soBaddie.trnMain.position.y+up, true);
+				if (soBaddie.trnMain.position.x + iDrift < 125f) iDrift = 0;
+				soBaddie.MoveXYInt(soBaddie.trnMain.position.x+iDrift, soBaddie.trnMain.position.y+up, true);
 			}
 
 			// rotate upside down
@@ -1454,7 +1454,7 @@ public class Baddie  {
 
 		int up = 16;
 		int iTotalRotation = 0;
-		int iRand = Random.Range(-4,7);
+		int iDrift = Random.Range(-4,7);
 		int iRotPer = -20; // rotate in degrees
 		for (int x = 0; x < 100; x++) // while in the air
 		{
@@ -1466,10 +1466,10 @@ public class Baddie  {
 				break;
 			}
 			up--;
-			float iTPos = 0f;
-			if (spawn.soBaddie.trnMain.position.x > main.screenWidth - 1) iTPos = main.terrainHeights[Util.Int(main.screenWidth - 1)]; // to avoid a little ways offscren going negative crash
-			else iTPos = main.terrainHeights[Util.Int(spawn.soBaddie.trnMain.position.x)];
-			iTPos = iTPos + spawn.soBaddie.sprMain.height/2*spawn.soBaddie.trnMain.localScale.x-2; //-2 to make standardize all hits being on the dirt instead of the grass
+			float terYPos = 0f;
+			if (spawn.soBaddie.trnMain.position.x > main.screenWidth - 1) terYPos = main.terrainHeights[main.screenWidth - 1]; // to avoid a little ways offscren going negative crash
+			else terYPos = main.terrainHeights[Util.Int(spawn.soBaddie.trnMain.position.x)];
+			terYPos = terYPos + spawn.soBaddie.sprMain.height/2*spawn.soBaddie.trnMain.localScale.x-2; //-2 to make standardize all hits being on the dirt instead of the grass
 
 			// in the air and fling, stop down y pos
 			if (up == -2)
@@ -1481,15 +1481,15 @@ public class Baddie  {
 				}
 			}
 		
-			if (spawn.soBaddie.trnMain.position.y+up < iTPos)  // hit the ground
+			if (spawn.soBaddie.trnMain.position.y+up < terYPos)  // hit the ground
 			{
 				up = 0;
 				spawn.bStopWalking = false; // resume moving, slowly
 			}
 			else
 			{
-				if (spawn.soBaddie.trnMain.position.x + iRand < 125f) iRand = 0;
-				spawn.soBaddie.MoveXYInt(spawn.soBaddie.trnMain.position.x+iRand, spawn.soBaddie.trnMain.position.y+up, true);
+				if (spawn.soBaddie.trnMain.position.x + iDrift < 125f) iDrift = 0;
+				spawn.soBaddie.MoveXYInt(spawn.soBaddie.trnMain.position.x+iDrift, spawn.soBaddie.trnMain.position.y+up, true);
 			}
 
 			// rotate upside down
@@ -1583,14 +1583,14 @@ public class Baddie  {
 			main.gameAudio.PlaySound(SoundFX.rvRockyEmerge);
 			bossState = BossState.emergingGround;
 
-			int _x = Random.Range(225,475);
+			int emergeX = Random.Range(225,475);
 
-			soDirt.MoveXYInt(_x, GetGroundHeight(_x, soBaddie) - 20, true);
+			soDirt.MoveXYInt(emergeX, GetGroundHeight(emergeX, soBaddie) - 20, true);
 
 			// The visible height of the sprite grows 4 texture rows per step for 40 steps, to 160,
 			// so Rocky rises out of the dirt.
 			soBaddie.ChangeUVMap(146, 0, 0, 627);
-			soBaddie.MoveXYInt(_x, GetGroundHeight(_x, soBaddie) - 5, true);
+			soBaddie.MoveXYInt(emergeX, GetGroundHeight(emergeX, soBaddie) - 5, true);
 
 			for (int i = 0; i < 40; i++)
 			{
@@ -1598,7 +1598,7 @@ public class Baddie  {
 
 				soBaddie.ChangeUVMap(146, i*4, 0, 627);
 
-				soBaddie.MoveXYInt(_x, GetGroundHeight(_x, soBaddie) - 5, true);
+				soBaddie.MoveXYInt(emergeX, GetGroundHeight(emergeX, soBaddie) - 5, true);
 
 				yield return new WaitForSeconds(.015f);
 			}
@@ -1688,8 +1688,8 @@ public class Baddie  {
 		float terYPos;
 		// Any x outside the screen, on either side, uses the last terrain column, so the array
 		// index stays in range.
-		if (x > main.screenWidth - 1 || x < 0) terYPos = main.terrainHeights[Util.Int(main.screenWidth - 1)]; // to avoid a little ways offscren going negative crash
-		else terYPos = main.terrainHeights[Util.Int(x)];
+		if (x > main.screenWidth - 1 || x < 0) terYPos = main.terrainHeights[main.screenWidth - 1]; // to avoid a little ways offscren going negative crash
+		else terYPos = main.terrainHeights[x];
 		terYPos = terYPos + soB.sprMain.height/2*soB.trnMain.localScale.x-2; //-2 to make standardize all hits being on the dirt instead of the grass
 
 		// custom 'offsets' per baddie so they look like they are standing on the ground and not floating
@@ -1837,7 +1837,7 @@ public class Baddie  {
 		bossState = BossState.teleporting;
 
 		clr = soBaddie.sprMain.color;
-		Color clr2 = soBossHPBack.sprMain.color;
+		Color clrHPBar = soBossHPBack.sprMain.color;
 
 		// Boss and HP bar fade together over 11 steps of 0.03 s, with alpha going from 1.0 to 0.0.
 		// The pig then reappears at a random x from 350 up to screenWidth.
@@ -1847,35 +1847,35 @@ public class Baddie  {
 			if(soBossHPBack==null) yield break;
 			if(soBossHPOverlay==null) yield break;
 
-			clr.a = (float)(100 - i*10)/100f;
-			clr2.a = (float)(100 - i*10)/100f;
+			clr.a = (100 - i*10)/100f;
+			clrHPBar.a = (100 - i*10)/100f;
 
 			soBaddie.sprMain.SetColor(clr);
-			soBossHPBack.sprMain.SetColor(clr2);
-			soBossHPOverlay.sprMain.SetColor(clr2);
+			soBossHPBack.sprMain.SetColor(clrHPBar);
+			soBossHPOverlay.sprMain.SetColor(clrHPBar);
 
 			yield return new WaitForSeconds(0.03f);
 		}
 
-		int x = Random.Range(350, Util.Int(main.screenWidth));
+		int x = Random.Range(350, main.screenWidth);
 		soBaddie.MoveXYInt(x, GetGroundHeight(x, soBaddie) - 12, true);
 
 		yield return new WaitForSeconds(0.5f);
 
 		clr = soBaddie.sprMain.color;
-		clr2 = soBossHPBack.sprMain.color;
+		clrHPBar = soBossHPBack.sprMain.color;
 		for (int i = 0; i <= 10; i++)
 		{
 			if(soBaddie==null) yield break;
 			if(soBossHPBack==null) yield break;
 			if(soBossHPOverlay==null) yield break;
 
-			clr.a = (float)(i*10)/100f;
-			clr2.a = (float)(i*10)/100f;
+			clr.a = (i*10)/100f;
+			clrHPBar.a = (i*10)/100f;
 			
 			soBaddie.sprMain.SetColor(clr);
-			soBossHPBack.sprMain.SetColor(clr2);
-			soBossHPOverlay.sprMain.SetColor(clr2);
+			soBossHPBack.sprMain.SetColor(clrHPBar);
+			soBossHPOverlay.sprMain.SetColor(clrHPBar);
 
 			yield return new WaitForSeconds(0.03f);
 		}
@@ -2009,7 +2009,7 @@ public class Baddie  {
 			// Each tick takes 0.5 from the timer. With dotFPS 2 that is 1 per second, so onFire
 			// and isFrozen count seconds only at that rate.
 			onFire-= .5f;
-			damage = main.gameLevel.GetDPSDPSDamagePerInterval(ArrowType.fire, main.gameLevel.fireLevel);
+			damage = main.gameLevel.GetDPSDamagePerInterval(ArrowType.fire, main.gameLevel.fireLevel);
 			// Fire does 1.5× damage on ice land, for example 4 becomes 6, and 1 less on lava.
 			// Frost below is the reverse.
 			if (main.gameLevel.gameLand == GameLand.ice) damage = Mathf.RoundToInt(damage*1.5f);
@@ -2021,13 +2021,13 @@ public class Baddie  {
 		if (isFrozen > 0)
 		{
 			isFrozen-= .5f;
-			damage = main.gameLevel.GetDPSDPSDamagePerInterval(ArrowType.frost, main.gameLevel.frostLevel);
+			damage = main.gameLevel.GetDPSDamagePerInterval(ArrowType.frost, main.gameLevel.frostLevel);
 			if (main.gameLevel.gameLand == GameLand.lava) damage = Mathf.RoundToInt(damage*1.5f);
 			if (main.gameLevel.gameLand == GameLand.ice) damage = damage-1;
 			TakeDamage(damage);
 			// The number is shown only when the base frost damage is positive, so a frost level
 			// with 0 damage freezes without showing a number.
-			if (main.gameLevel.GetDPSDPSDamagePerInterval(ArrowType.frost, main.gameLevel.frostLevel) > 0) ShowDotDamage(damage); // show the damage above baddies head when damage is occuring
+			if (main.gameLevel.GetDPSDamagePerInterval(ArrowType.frost, main.gameLevel.frostLevel) > 0) ShowDotDamage(damage); // show the damage above baddies head when damage is occuring
 
 			if (boss && isFrozen <= 0) soBaddie.ResetColor(); // reset boss to normal color once thaw finished
 		}
@@ -2173,15 +2173,15 @@ public class Baddie  {
 		float maxWidth = 84f;
 		// The bar width follows remaining health. For example, 15 of 30 hp gives 42 of 84 pixels,
 		// and the bar is clamped at 0 once health goes negative.
-		float percent = (float)hitpoints/(float)maxhitpoints*maxWidth;
+		float barWidth = (float)hitpoints/(float)maxhitpoints*maxWidth;
 		
-		if (percent < 0) percent = 0;
+		if (barWidth < 0) barWidth = 0;
 		
 		soBossHPBack.MoveXY(soBaddie.trnMain.position.x, soBaddie.trnMain.position.y+80, true); // works for any texture
 		// The shrunk bar is shifted left by half the lost width, (84-42)/2 = 21 in the example
 		// above, so its left edge stays fixed.
-		soBossHPOverlay.MoveXY(soBaddie.trnMain.position.x-((maxWidth-percent)/2) + 2, soBaddie.trnMain.position.y+79, true);
-		soBossHPOverlay.ChangeUVMap(Util.Int(percent), soBossHPOverlay.screenHeight, 312, 54);
+		soBossHPOverlay.MoveXY(soBaddie.trnMain.position.x-((maxWidth-barWidth)/2) + 2, soBaddie.trnMain.position.y+79, true);
+		soBossHPOverlay.ChangeUVMap(Util.Int(barWidth), soBossHPOverlay.screenHeight, 312, 54);
 		
 	}
 

@@ -86,7 +86,7 @@ public class GameLevel
     /// Repeat period in seconds for BaddiesAdd. It only takes effect when InvokeStart re-registers
     /// the invoke.
     /// </summary>
-    float nextBaddieTime = 1.3f;
+    float baddieInterval = 1.3f;
     List<SpriteObject> soArc = new List<SpriteObject>();
     public Vector3 v3Last = Vector3.zero;
 
@@ -516,7 +516,7 @@ public class GameLevel
     /// <summary>
     /// Damage per tick of the lingering effect for fire and frost. Every other type gets 1.
     /// </summary>
-    public int GetDPSDPSDamagePerInterval(ArrowType at, int level)
+    public int GetDPSDamagePerInterval(ArrowType at, int level)
     {
         switch (at)
         {
@@ -973,8 +973,8 @@ public class GameLevel
     public void LevelStartGong()
     {
         // The stored "toggle1" pref, when it is 1, triggers ad caching for the end of the level.
-        int iHD = main.PlayerPrefsCrypt_GetInt("toggle1", 0);
-        if (iHD == 1)
+        int iAdToggle = main.PlayerPrefsCrypt_GetInt("toggle1", 0);
+        if (iAdToggle == 1)
         {
             main.Ad_CacheLevel(main.gameLevel.level, "level_end");
         }
@@ -1024,7 +1024,7 @@ public class GameLevel
 
         Vector3 pos = soGong.trnMain.position;
         // MoveFrom starts the gong just off the right edge and eases it to its place.
-        pos = new Vector3(480 + soGong.screenWidth, pos.y, pos.z);
+        pos = new Vector3(main.screenWidth + soGong.screenWidth, pos.y, pos.z);
         ht.Add("position", pos); //default is current position
         ht.Add("time", 0.5f); //time to spend traveling (alternate: "speed")
         ht.Add("delay", 0.1f); //time to wait before animating
@@ -1088,7 +1088,7 @@ public class GameLevel
         {
             if (bRightSide)
             {
-                pos = new Vector3(480 + spr.screenWidth, pos.y, pos.z);
+                pos = new Vector3(main.screenWidth + spr.screenWidth, pos.y, pos.z);
             }
             else
             {
@@ -1099,7 +1099,7 @@ public class GameLevel
         {
             if (bRightSide)
             {
-                pos = new Vector3(pos.x, 320 + spr.screenHeight, pos.z);
+                pos = new Vector3(pos.x, main.screenHeight + spr.screenHeight, pos.z);
             }
             else
             {
@@ -1121,7 +1121,7 @@ public class GameLevel
     public void InvokeStart()
     {
         main.CancelInvoke("BaddiesAdd");
-        main.InvokeRepeating("BaddiesAdd", 0.1f, nextBaddieTime);
+        main.InvokeRepeating("BaddiesAdd", 0.1f, baddieInterval);
         main.CancelInvoke("LevelCleanup");
         main.InvokeRepeating("LevelCleanup", 0.1f, cleanupInterval);
         main.CancelInvoke("UpdateClouds");
@@ -1146,23 +1146,23 @@ public class GameLevel
         // A private sprite manager at z -19 draws the hand above the UI. It is destroyed at the
         // end.
         GameObject goMain = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("pfSpriteManager"));
-        SpriteManager smBackground = (SpriteManager)goMain.GetComponent("SpriteManager");
-        smBackground.material = (Material)Resources.Load("matHandTutorial");
-        smBackground.renderer.material = smBackground.material;
-        smBackground.transform.position = new Vector3(0, 0, -19f);
+        SpriteManager smHand = (SpriteManager)goMain.GetComponent("SpriteManager");
+        smHand.material = (Material)Resources.Load("matHandTutorial");
+        smHand.renderer.material = smHand.material;
+        smHand.transform.position = new Vector3(0, 0, -19f);
 
         SpriteObject soHandUp = new SpriteObject();
-        soHandUp.Init(main, smBackground);
+        soHandUp.Init(main, smHand);
         soHandUp.CreateSprite("soHandUp", 86, 114, 1, 0, 100, 50, 1);
         SpriteObject soHandDn = new SpriteObject();
-        soHandDn.Init(main, smBackground);
+        soHandDn.Init(main, smHand);
         soHandDn.CreateSprite("soHandDn", 76, 98, 95, 0, 100, 50, 1);
         soHandDn.trnMain.position = soHandUp.trnMain.position;
         Vector3 v3Start = soHandDn.trnMain.position;
         soHandDn.Hide();
 
         SpriteObject soTap = new SpriteObject();
-        soTap.Init(main, smBackground);
+        soTap.Init(main, smHand);
         soTap.CreateSprite("soTap", 176, 50, 0, 116, 308, 1, 1);
         soTap.Hide();
 
@@ -1297,16 +1297,16 @@ public class GameLevel
         btnPause.Hide();
         soGoldCoin.Hide();
         GameObject goMain = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("pfSpriteManager"));
-        SpriteManager smBackground = (SpriteManager)goMain.GetComponent("SpriteManager");
-        smBackground.material = (Material)Resources.Load("matHandTutorial");
-        smBackground.renderer.material = smBackground.material;
-        smBackground.transform.position = new Vector3(0, 0, -19f);
+        SpriteManager smHand = (SpriteManager)goMain.GetComponent("SpriteManager");
+        smHand.material = (Material)Resources.Load("matHandTutorial");
+        smHand.renderer.material = smHand.material;
+        smHand.transform.position = new Vector3(0, 0, -19f);
 
         SpriteObject soHandUp = new SpriteObject();
-        soHandUp.Init(main, smBackground);
+        soHandUp.Init(main, smHand);
         soHandUp.CreateSprite("soHandUp", 86, 114, 1, 0, 100, 50, 1);
         SpriteObject soHandDn = new SpriteObject();
-        soHandDn.Init(main, smBackground);
+        soHandDn.Init(main, smHand);
         soHandDn.CreateSprite("soHandDn", 76, 98, 95, 0, 100, 50, 1);
         soHandDn.trnMain.position = soHandUp.trnMain.position;
         soHandDn.Hide();
@@ -1557,7 +1557,7 @@ public class GameLevel
         soCloud1.DestroySprite();
         soCloud2.DestroySprite();
         soCloud3.DestroySprite();
-        int xx = 0;
+        int yShift = 0;
         switch (gameLand)
         {
             case GameLand.mountains:
@@ -1589,7 +1589,7 @@ public class GameLevel
         if (main.playMode == PlayMode.HD)
         {
             // Shifts clouds down 20 px in HD.
-            xx = -20;
+            yShift = -20;
         }
         switch (gameLand)
         {
@@ -1609,14 +1609,14 @@ public class GameLevel
                 break;
         }
         soCloud1.SetSize(0.4f);
-        soCloud1.MoveXYScreenInt(UnityEngine.Random.Range(0, main.screenWidth), UnityEngine.Random.Range(0, 20) - xx, true);
+        soCloud1.MoveXYScreenInt(UnityEngine.Random.Range(0, main.screenWidth), UnityEngine.Random.Range(0, 20) - yShift, true);
         soCloud1.Hide();
 
         soCloud2.SetSize(0.7f);
-        soCloud2.MoveXYScreenInt(UnityEngine.Random.Range(0, main.screenWidth), UnityEngine.Random.Range(0, 10) - xx, true);
+        soCloud2.MoveXYScreenInt(UnityEngine.Random.Range(0, main.screenWidth), UnityEngine.Random.Range(0, 10) - yShift, true);
         soCloud2.Hide();
 
-        soCloud3.MoveXYScreenInt(UnityEngine.Random.Range(0, main.screenWidth), 0 - xx, true);
+        soCloud3.MoveXYScreenInt(UnityEngine.Random.Range(0, main.screenWidth), 0 - yShift, true);
         soCloud3.Hide();
 
         if (main.playMode == PlayMode.HD)
@@ -1750,8 +1750,7 @@ public class GameLevel
         // − 15 = 141.
         iTowerHeight = terrainHeights[50] + soTower.screenHeight / 2 - iOffset;
 
-        bool bGold = soGoldCoin.hidden;
-        if (bGold)
+        if (soGoldCoin.hidden)
         {
             soGoldCoin.Hide();
         }
@@ -1801,7 +1800,7 @@ public class GameLevel
         }
     }
     int x, total;
-    int baseLevel;
+    int baseCount;
     /// <summary>
     /// Fills baddieQueue for this level and sets champion spacing. The base count is 8 + 7.2 × (n ×
     /// 1.5 − 1), where n is iLevel raised to at least 3, or 5 for iLevels 3 to 5. Example: iLevel 7
@@ -1812,13 +1811,13 @@ public class GameLevel
         // A queue left by an earlier load (a continued save, a death or a quit) is dropped.
         baddieQueue.Clear();
         x = 0;
-        baseLevel = 8;
+        baseCount = 8;
 
         int levelnew = iLevel;
         if (levelnew <= 2) levelnew = 3;
         else if (levelnew <= 5) levelnew = 5;
 
-        total = Util.Int(baseLevel + baseLevel * 0.9f * (levelnew * 1.5f - 1));
+        total = Util.Int(baseCount + baseCount * 0.9f * (levelnew * 1.5f - 1));
         totalbaddies = total;
         baddiesSpawned = 0;
         // Early absolute levels are shortened: level 1 to a quarter, levels 2 to 4 to half.
@@ -2077,7 +2076,7 @@ public class GameLevel
     public bool showinghint = false;
     public bool showinghintVisible = false;
     public Hint currentHint;
-    float fLastHint = 0;
+    float fNextHintTime = 0;
     SpriteObject soHint;
     string sHintText;
     Baddie baddie;
@@ -2221,12 +2220,12 @@ public class GameLevel
     /// </summary>
     public IEnumerator ShowHintCR(Hint hint)
     {
-        if (Time.time < fLastHint || (percentcomplete > 70 && hint != Hint.boss))
+        if (Time.time < fNextHintTime || (percentcomplete > 70 && hint != Hint.boss))
         {
             yield break;
         }
         currentHint = hint;
-        fLastHint = Time.time + 8f;
+        fNextHintTime = Time.time + 8f;
         showinghint = true;
         float fWait = 0f;
         switch (hint)
@@ -2906,15 +2905,15 @@ public class GameLevel
     /// </summary>
     public int OnMouseDown(Vector3 xy)
     {
-        int hide = 0;
+        int handled = 0;
         if (dlg == null)
         {
-            return hide;
+            return handled;
         }
         // Once the tutorial can be skipped, the press is ignored and the release ends it.
         if (bHandTutorial == true && bHandTutorialCanSkip == true)
         {
-            return hide;
+            return handled;
         }
 
         if (bGoldCounting == true)
@@ -2927,53 +2926,53 @@ public class GameLevel
         {
             if (dlg.btnStoreDone.OnMouseDown(xy))
             {
-                hide = 1;
+                handled = 1;
             }
             else if (dlg.btnNormalBuy.OnMouseDown(xy))
             {
-                hide = 1;
+                handled = 1;
             }
             else if (dlg.btnFireBuy.OnMouseDown(xy))
             {
-                hide = 1;
+                handled = 1;
             }
             else if (dlg.btnIceBuy.OnMouseDown(xy))
             {
-                hide = 1;
+                handled = 1;
             }
             else if (dlg.btnLightningBuy.OnMouseDown(xy))
             {
-                hide = 1;
+                handled = 1;
             }
             else if (dlg.btnVolleyBuy.OnMouseDown(xy))
             {
-                hide = 1;
+                handled = 1;
             }
 
             else if (dlg.btnTowerBuy.OnMouseDown(xy))
             {
-                hide = 1;
+                handled = 1;
             }
             else if (dlg.btnStoreHeartBuy.OnMouseDown(xy))
             {
-                hide = 1;
+                handled = 1;
             }
             else if (dlg.btnStoreBuyBucks.OnMouseDown(xy))
             {
-                hide = 1;
+                handled = 1;
             }
             else if (dlg.btnStoreFreeBucks.OnMouseDown(xy))
             {
-                hide = 1;
+                handled = 1;
             }
 
             else if (dlg.btnEveryUpgrade.OnMouseDown(xy))
             {
-                hide = 1;
+                handled = 1;
             }
             else if (dlg.btnUnlimHearts.OnMouseDown(xy))
             {
-                hide = 1;
+                handled = 1;
             }
 
             if (dlg.btnStoreHearts1 != null)
@@ -3040,7 +3039,7 @@ public class GameLevel
         if (paused && dlg.btnDoneBaddieIntro != null)
         {
             dlg.btnDoneBaddieIntro.OnMouseDown(xy);
-            return hide;
+            return handled;
         }
         // Everything below is gameplay input.
         if (!bLoaded || disableUI)
@@ -3072,7 +3071,7 @@ public class GameLevel
             {
                 main.gameAudio.PlaySound(SoundFX.btnClick);
             }
-            return hide;
+            return handled;
         }
         if (!paused && btnPandamania != null)
         {
@@ -3093,28 +3092,28 @@ public class GameLevel
                 {
                     if (arrowBar.soArrowBG.mouseRect.Contains(xy))
                     {
-                        return hide;
+                        return handled;
                     }
                     if (arrowBar.soMeterStar.mouseRect.Contains(xy))
                     {
-                        return hide;
+                        return handled;
                     }
                     for (int i = 0; i < 5; i++)
                     {
                         if (arrowBar.btnArrows[i].hidden == false && arrowBar.btnArrows[i].Contains(xy))
                         {
-                            return hide;
+                            return handled;
                         }
                     }
                     if (btnPause.Contains(xy))
                     {
-                        return hide;
+                        return handled;
                     }
                     if (btnPandamania != null)
                     {
                         if (btnPandamania.Contains(xy))
                         {
-                            return hide;
+                            return handled;
                         }
                     }
                     if (aimArrow.bAlternatePower == true)
@@ -3126,13 +3125,13 @@ public class GameLevel
                         if (aimArrow.bAiming == true)
                         {
                             aimArrow.StartCharging();
-                            return hide;
+                            return handled;
                         }
                     }
                 }
             }
         }
-        return hide;
+        return handled;
     }
 
     public void GUIStart()
@@ -4098,10 +4097,10 @@ public class GameLevel
         int pl = iPandamaniaLevel;
         ShootArrow shoot = new ShootArrow();
         shoot.Init(main);
-        int ap = 200;
+        int aimPower = 200;
         if (main.playMode == PlayMode.HD)
         {
-            ap = 300;
+            aimPower = 300;
         }
         if (pl == 5)
         {
@@ -4109,7 +4108,7 @@ public class GameLevel
             aimArrow.soPandaArms.ChangeUVMap(106, 36, 917, 337);
             aimArrow.soPandaArms.MoveY(aimArrow.soPandaArms.trnMain.position.y - 3f, true);
             shoot.pandamaniaPass = 2;
-            shoot.Fire(-1, -1, -68f, ap, main.gameLevel.aimArrow.soPanda, ArrowType.pandamonium, iPandamaniaLevel);
+            shoot.Fire(-1, -1, -68f, aimPower, main.gameLevel.aimArrow.soPanda, ArrowType.pandamonium, iPandamaniaLevel);
             gameFeedback.ShowFeedback(FeedbackType.pandaMonium5x, new Vector2(240f, 160f));
             while (shoot.shooting == true)
             {
@@ -4117,7 +4116,7 @@ public class GameLevel
             }
         }
         shoot.pandamaniaPass = 1;
-        shoot.Fire(-1, -1, -68f, ap, main.gameLevel.aimArrow.soPanda, ArrowType.pandamonium, iPandamaniaLevel);
+        shoot.Fire(-1, -1, -68f, aimPower, main.gameLevel.aimArrow.soPanda, ArrowType.pandamonium, iPandamaniaLevel);
         if (pl != 5)
         {
             gameFeedback.ShowFeedback(FeedbackType.pandaMonium, new Vector2(main.screenWidth / 2, main.screenHeight / 2));
@@ -4331,7 +4330,7 @@ public class GameLevel
         soArc.Clear();
 
         int iSteps = 16;
-        float fAngleRad = aimArrow.fAng;
+        float fAngleDeg = aimArrow.fAng;
         float power = aimArrow.fPow / iSteps;
         float angleSin, angleCos;
         float velocityX;
@@ -4340,8 +4339,8 @@ public class GameLevel
 
         float loft = 40f;
         float fGravity = -0.35f;
-        angleSin = Mathf.Sin((fAngleRad + 90) * Mathf.Deg2Rad);
-        angleCos = Mathf.Cos((fAngleRad + 90) * Mathf.Deg2Rad);
+        angleSin = Mathf.Sin((fAngleDeg + 90) * Mathf.Deg2Rad);
+        angleCos = Mathf.Cos((fAngleDeg + 90) * Mathf.Deg2Rad);
         velocityX = power * angleSin;
         velocityY = power * angleCos;
         modifier = (1f / (30 / loft));
@@ -5130,40 +5129,40 @@ public class GameLevel
         {
             return;
         }
-        int iL = 0;
+        int iNewBonusLevel = 0;
         FeedbackType ft = FeedbackType.hit30;
         if (hits >= 150)
         {
-            iL = 5;
+            iNewBonusLevel = 5;
             ft = FeedbackType.hit150;
         }
         else if (hits >= 100)
         {
-            iL = 4;
+            iNewBonusLevel = 4;
             ft = FeedbackType.hit100;
         }
         else if (hits >= 80)
         {
-            iL = 3;
+            iNewBonusLevel = 3;
             ft = FeedbackType.hit80;
         }
         else if (hits >= 50)
         {
-            iL = 2;
+            iNewBonusLevel = 2;
             ft = FeedbackType.hit50;
         }
         else if (hits >= 30)
         {
-            iL = 1;
+            iNewBonusLevel = 1;
             ft = FeedbackType.hit30;
         }
-        if (iL <= iBonusLevel)
+        if (iNewBonusLevel <= iBonusLevel)
         {
             return;
         }
 
         int add = 0;
-        switch (iL)
+        switch (iNewBonusLevel)
         {
             case 1: add = 30; break;
             case 2: add = 50; break;
@@ -5172,7 +5171,7 @@ public class GameLevel
             case 5: add = 150; break;
         }
 
-        iBonusLevel = iL;
+        iBonusLevel = iNewBonusLevel;
 
         goldbonuses.Add(ft);
         // Only one bonus banner shows at a time; the others wait in goldbonuses.
