@@ -110,7 +110,7 @@ public class DialogBox {
     int i;
     int goldJump = 10;
     public SpriteObject[] soArrows = new SpriteObject[6];
-    float iStep;
+    float fStep;
     public float waitsecs = 8;
     int moveSteps = 15;
     public SpriteObject soVillage;
@@ -446,23 +446,23 @@ public class DialogBox {
         accuracyString = string.Format("{0:0}%", accuracy * 100);
         // The first hit of a combo earns nothing, so a best combo of 4 gives 3 * 1032 = 3096
         // before the level modifier.
-        highesthitScore = (main.gameLevel.highesthits - 1) * Util.Int(1032);
+        highesthitScore = (main.gameLevel.highesthits - 1) * 1032;
 
 
-        hitscore = main.gameLevel.totalhits * Util.Int(343);
-        missedscore = main.gameLevel.misses * Util.Int(343);
+        hitscore = main.gameLevel.totalhits * 343;
+        missedscore = main.gameLevel.misses * 343;
 
-        accuracyScore = Util.Int(Util.Int(10321) * (accuracy * 100));
+        accuracyScore = Util.Int(10321 * (accuracy * 100));
 
-        healthScore = Util.Int(Util.Int(312) * (healthLeft * 100));
-        goldScore = Util.Int((main.gameLevel.gold - main.gameLevel.startgold) * Util.Int(52));
-        pandamaniascore = Util.Int(main.gameLevel.pandamaniaused * Util.Int(5000));
-        bullseyeScore = Util.Int(main.gameLevel.totalbullseye * Util.Int(832));
-        airtimeScore = Util.Int(main.gameLevel.totalairtimes * Util.Int(932));
-        runningScore = Util.Int(main.gameLevel.totalrunning * Util.Int(731));
-        shotdownScore = Util.Int(main.gameLevel.totalshotdown * Util.Int(532));
-        shieldhitScore = Util.Int(main.gameLevel.totalshieldhits * Util.Int(632));
-        towerdamageScore = Util.Int((main.gameLevel.towerHitPointsMax - main.gameLevel.towerHitPoints) * Util.Int(211));
+        healthScore = Util.Int(312 * (healthLeft * 100));
+        goldScore = Util.Int((main.gameLevel.gold - main.gameLevel.startgold) * 52);
+        pandamaniascore = Util.Int(main.gameLevel.pandamaniaused * 5000);
+        bullseyeScore = Util.Int(main.gameLevel.totalbullseye * 832);
+        airtimeScore = Util.Int(main.gameLevel.totalairtimes * 932);
+        runningScore = Util.Int(main.gameLevel.totalrunning * 731);
+        shotdownScore = Util.Int(main.gameLevel.totalshotdown * 532);
+        shieldhitScore = Util.Int(main.gameLevel.totalshieldhits * 632);
+        towerdamageScore = Util.Int((main.gameLevel.towerHitPointsMax - main.gameLevel.towerHitPoints) * 211);
 
         // Accuracy and health keep the full modifier, while every other part is scaled and then
         // halved.
@@ -541,28 +541,28 @@ public class DialogBox {
         Land3Score = 0;
         Land4Score = 0;
         Land5Score = 0;
-        int ts;
+        int levelScore;
         // -1 marks a level that has never been scored. Levels 1-10, 11-20, 21-30, 31-40 and 41-50
         // make up the five land totals.
         for (int i = 1; i <= 50; i++) {
-            ts = main.PlayerPrefsCrypt_GetInt(string.Empty + main.slot + i + "score" , -1);
-            if (i >= 1 && i <= 10 && ts != -1) {
-                Land1Score += ts;
+            levelScore = main.PlayerPrefsCrypt_GetInt(string.Empty + main.slot + i + "score" , -1);
+            if (i >= 1 && i <= 10 && levelScore != -1) {
+                Land1Score += levelScore;
             }
-            if (i >= 11 && i <= 20 && ts != -1) {
-                Land2Score += ts;
+            if (i >= 11 && i <= 20 && levelScore != -1) {
+                Land2Score += levelScore;
             }
-            if (i >= 21 && i <= 30 && ts != -1) {
-                Land3Score += ts;
+            if (i >= 21 && i <= 30 && levelScore != -1) {
+                Land3Score += levelScore;
             }
-            if (i >= 31 && i <= 40 && ts != -1) {
-                Land4Score += ts;
+            if (i >= 31 && i <= 40 && levelScore != -1) {
+                Land4Score += levelScore;
             }
-            if (i >= 41 && i <= 50 && ts != -1) {
-                Land5Score += ts;
+            if (i >= 41 && i <= 50 && levelScore != -1) {
+                Land5Score += levelScore;
             }
-            if (ts != -1) {
-                totalscore += ts;
+            if (levelScore != -1) {
+                totalscore += levelScore;
             }
         }
         yield return main.StartCoroutine(ShowScoreNums(1));
@@ -740,15 +740,15 @@ public class DialogBox {
     /// negative values are skipped.
     /// </summary>
     long GetAggregateTotal(string field) {
-        int total = 0;
-        long Longtotal = 0;
+        int levelValue = 0;
+        long lTotal = 0;
         for (int z = 1; z <= 50; z++) {
-            total = main.PlayerPrefsCrypt_GetInt(string.Empty + main.slot + z + field, -1);
-            if (total > 0) {
-                Longtotal += total;
+            levelValue = main.PlayerPrefsCrypt_GetInt(string.Empty + main.slot + z + field, -1);
+            if (levelValue > 0) {
+                lTotal += levelValue;
             }
         }
-        return Longtotal;
+        return lTotal;
     }
 
     /// <summary>
@@ -781,12 +781,12 @@ public class DialogBox {
     public IEnumerator ScorePulse(BitmapFont f, int pulseLevel) {
         int i = 0;
         while (i < f.letters.Count) {
-            SpriteObject s = (SpriteObject)f.letters[i];
+            SpriteObject s = f.letters[i];
             s.Hide();
             i++;
         }
         for (int i2 = 0; i2 < f.letters.Count; i2++) {
-            SpriteObject s = (SpriteObject)f.letters[i2];
+            SpriteObject s = f.letters[i2];
             s.Show();
             main.gameAudio.PlaySound(SoundFX.arrowClick);
             for (int i3 = 1; i3 <= pulseLevel; i3++) {
@@ -1059,14 +1059,14 @@ public class DialogBox {
         if (!bVertical) {
             if (bRightSide)//right side
             {
-                newPos = new Vector3(480 + spr.screenWidth, newPos.y, newPos.z); //offscreen right
+                newPos = new Vector3(main.screenWidth + spr.screenWidth, newPos.y, newPos.z); //offscreen right
             } else {
                 newPos = new Vector3(-spr.screenWidth, newPos.y, newPos.z); //offscreen left
             }
         } else {
             if (bRightSide)//right side
             {
-                newPos = new Vector3(newPos.x, 320 + spr.screenHeight, newPos.z); //offscreen top
+                newPos = new Vector3(newPos.x, main.screenHeight + spr.screenHeight, newPos.z); //offscreen top
             } else {
                 newPos = new Vector3(newPos.x, 0 - spr.screenHeight, newPos.z); //offscreen bottom
             }
@@ -1532,7 +1532,7 @@ public class DialogBox {
             if (txt != null) {
                 for (int n = 0; n < txt.letters.Count; n++) {
                     if (txt != null) {
-                        SpriteObject s = (SpriteObject)txt.letters[n];
+                        SpriteObject s = txt.letters[n];
                         Color clr = s.sprMain.color;
                         clr.a = clr.a - 1f / (steps - 1);
                         s.sprMain.SetColor(clr);
@@ -2551,15 +2551,15 @@ public class DialogBox {
     }
 
     /// <summary>
-    /// Uses the class fields i and iStep, so only one such move should run at a time. It always
+    /// Uses the class fields i and fStep, so only one such move should run at a time. It always
     /// ends exactly on xTo.
     /// </summary>
     public IEnumerator MoveInXCR(SpriteObject so, float xFrom, float xTo) {
         so.MoveXScreenInt(xFrom, true);
-        iStep = (xTo - xFrom) / moveSteps;
+        fStep = (xTo - xFrom) / moveSteps;
         i = 0;
         while (i < moveSteps) {
-            so.MoveXScreen(so.screenX + iStep, true);
+            so.MoveXScreen(so.screenX + fStep, true);
             yield return new WaitForSeconds(0.02f);
             i++;
         }

@@ -269,7 +269,7 @@ public class MapScreen {
         main.smOverlay.renderer.material = main.smOverlay.material;
         soTint = new SpriteObject();
         soTint.Init(main, main.smOverlay);
-        soTint.CreateSprite("tintBG", 480, 320, 1, 1, 0, 0, 0, 18, 18);
+        soTint.CreateSprite("tintBG", main.screenWidth, main.screenHeight, 1, 1, 0, 0, 0, 18, 18);
         soTint.RemoveAlpha(.4f, true);
         soScore = new SpriteObject();
         soScore.Init(main, main.smOverlay);
@@ -385,9 +385,9 @@ public class MapScreen {
     private void SetButtonStates() {
         iLevel = main.gameLevel.highestLevel;
         if(globalMap) {
-            // landSwiped is the zero-based land of the level after the highest one. Every land up
-            // to and including it is unlocked.
-            int landSwiped = (int)main.gameLevel.GetLevelLand(iLevel+1);
+            // lastUnlockedLand is the zero-based land of the level after the highest one. Every land
+            // up to and including it is unlocked.
+            int lastUnlockedLand = (int)main.gameLevel.GetLevelLand(iLevel+1);
             iLevel -= ((int)gameLand*10);
             iSelected = ((int)(gameLand) + 1);
             bool newLand = main.bNewLand;
@@ -398,10 +398,10 @@ public class MapScreen {
                 main.bNewLand = false;
             }
             for(i=0; i<5; ++i) {
-                if(i <= landSwiped) {
+                if(i <= lastUnlockedLand) {
                     ChangeButtonState((UIButton)buttons[i], MapButtonState.green);
                 }
-                if(i==landSwiped && newLand) {
+                if(i==lastUnlockedLand && newLand) {
                     PulseButton((UIButton)buttons[i]);
                 }
             }
@@ -508,7 +508,7 @@ public class MapScreen {
                     /// TILE_LOCKED is MapButtonState.locked as stored in tag2. 2 is grey and 1 is
                     /// green, the value LoadStars checks.
                     /// </summary>
-                    const int TILE_LOCKED = 3;
+                    const int TILE_LOCKED = (int)MapButtonState.locked;
                     int iLevel, i, ui, si;
                     UIButton btn;
                     SpriteObject so;
@@ -723,7 +723,7 @@ public class MapScreen {
               so.MoveXYInt(Util.Int(btn.soNormal.trnMain.position.x), Util.Int(btn.soNormal.trnMain.position.y+so.texHeight/2-35), true);
             }
             // Only green (state 1) buttons with a rating show stars at load.
-            if(btn.tag2 != 1 || starLevel==-1)
+            if(btn.tag2 != (int)MapButtonState.green || starLevel==-1)
                 so.Hide();
             stars.Add(so);
         }
@@ -731,11 +731,11 @@ public class MapScreen {
     private void LoadButtonsMountains(UIButton btn, int i) {
         // Every land layout starts with button 1 grey and clickable, and the other buttons locked.
         // Each case gives the button's map coordinates.
-        btn.tag2 = 3; //locked
+        btn.tag2 = TILE_LOCKED; //locked
         switch(i) {
         case 1:
             btn.CreateNormal(24, 24, 25, 347,  69, 188, 1);
-            btn.tag2 = 2; //grey
+            btn.tag2 = (int)MapButtonState.grey; //grey
             btn.clickState = ClickState.none;
             break;
         case 2:
@@ -769,11 +769,11 @@ public class MapScreen {
         btn.soNormal.IncreaseMouseRect(.7f);
     }
     private void LoadButtonsDunes(UIButton btn, int i) {
-        btn.tag2 = 3; //locked
+        btn.tag2 = TILE_LOCKED; //locked
         switch(i) {
         case 1:
             btn.CreateNormal(24, 24, 25, 347, 74,207, 1);
-            btn.tag2 = 2; //grey
+            btn.tag2 = (int)MapButtonState.grey; //grey
             btn.clickState = ClickState.none;
             break;
         case 2:
@@ -807,11 +807,11 @@ public class MapScreen {
         btn.soNormal.IncreaseMouseRect(.7f);
     }
     private void LoadButtonsIce(UIButton btn, int i) {
-        btn.tag2 = 3; //locked
+        btn.tag2 = TILE_LOCKED; //locked
         switch(i) {
         case 1:
             btn.CreateNormal(24, 24, 25, 347,  86,173, 1);
-            btn.tag2 = 2; //grey
+            btn.tag2 = (int)MapButtonState.grey; //grey
             btn.clickState = ClickState.none;
             break;
         case 2:
@@ -845,13 +845,13 @@ public class MapScreen {
         btn.soNormal.IncreaseMouseRect(.7f);
     }
     private void LoadButtonsGlobals(UIButton btn, int i) {
-        btn.tag2 = 3; //locked
+        btn.tag2 = TILE_LOCKED; //locked
         // Go is shown for every world-map button. This runs only when globalMap is set.
         btnGo.Show();
         switch(i) {
         case 1:
             btn.CreateNormal(24, 24, 25, 347, 80, 192, 1);
-            btn.tag2 = 2; //grey
+            btn.tag2 = (int)MapButtonState.grey; //grey
             btn.clickState = ClickState.none;
             break;
         case 2:
@@ -870,11 +870,11 @@ public class MapScreen {
         btn.soNormal.IncreaseMouseRect(.7f);
     }
     private void LoadButtonsRockValley(UIButton btn, int i) {
-        btn.tag2 = 3; //locked
+        btn.tag2 = TILE_LOCKED; //locked
         switch(i) {
         case 1:
             btn.CreateNormal(24, 24, 25, 347, 78, 73, 1);
-            btn.tag2 = 2; //grey
+            btn.tag2 = (int)MapButtonState.grey; //grey
             btn.clickState = ClickState.none;
             break;
         case 2:
@@ -908,11 +908,11 @@ public class MapScreen {
         btn.soNormal.IncreaseMouseRect(.7f);
     }
     private void LoadButtonsLava(UIButton btn, int i) {
-        btn.tag2 = 3; //locked
+        btn.tag2 = TILE_LOCKED; //locked
         switch(i) {
         case 1:
             btn.CreateNormal(24, 24, 25, 347,  44,169,1);
-            btn.tag2 = 2; //grey
+            btn.tag2 = (int)MapButtonState.grey; //grey
             btn.clickState = ClickState.none;
             break;
         case 2:
