@@ -18,7 +18,7 @@ public class AimArrow
     public SpriteObject			soAimArrowLast;
     private SpriteManager		smGameObjects;
     public int					maxPower = 200;
-    private float               aimLengthLimit = .008f;
+    private float               aimLengthScale = .008f;
     private bool                bStartedAiming;
     public int                  towerHeight;
     public int                  xOffset;
@@ -100,8 +100,7 @@ public class AimArrow
 
     public void SetColors()
     {
-        GameLand land = this.main.gameLevel.gameLand;
-        switch (land)
+        switch (this.main.gameLevel.gameLand)
         {
             default:
                 this.soAimArrowLast.RemoveColor(1, 0.8f);
@@ -115,7 +114,6 @@ public class AimArrow
 
     public void SetAimColor()
     {
-        GameLand land = this.main.gameLevel.gameLand;
         this.soAimArrow.sprMain.SetColor(new Color(0f, 1f, 0f));
     }
 
@@ -139,7 +137,7 @@ public class AimArrow
         if (this.bAlternatePower2)
         {
             this.xyDown	= this.soAimArrow.trnMain.position;
-            this.aimLengthLimit = .006f;
+            this.aimLengthScale = .006f;
             this.fPow = this.maxPower;
         }
         else if (this.bAlternatePower)
@@ -238,11 +236,11 @@ public class AimArrow
         }
 
         // Arrow length follows power, e.g. power 200 times 0.008 gives an x scale of 1.6.
-        this.soAimArrow.ScaleX(this.fPow * this.aimLengthLimit);
+        this.soAimArrow.ScaleX(this.fPow * this.aimLengthScale);
         this.soAimArrow.Rotate(this.fAng, false);
         if (!this.soAimArrow2.hidden)
         {
-            this.soAimArrow2.ScaleX(this.fPow * this.aimLengthLimit);
+            this.soAimArrow2.ScaleX(this.fPow * this.aimLengthScale);
             this.soAimArrow2.Rotate(this.fAng, false);
         }
         
@@ -372,8 +370,7 @@ public class AimArrow
         // in scale, ending about 0.49 larger after 49 steps.
         SpriteObject so = this.main.gameLevel.soCursor;
         Color clr = so.sprMain.color;
-        Vector3 v3Scale = so.trnMain.localScale;
-        Vector3 v3 = v3Scale;
+        Vector3 v3 = so.trnMain.localScale;
         for (int i = 80; i <= 128; i++)
         {
             // Releasing clears bCharging, which ends the animation.
@@ -509,7 +506,7 @@ public class AimArrow
 				this.main.gameLevel.arrowBar.Recharge(atTemp);
                 // soAimArrowLast keeps the last shot's power and angle visible as a reference for
                 // the next aim.
-                this.soAimArrowLast.ScaleX(this.fPow * this.aimLengthLimit);
+                this.soAimArrowLast.ScaleX(this.fPow * this.aimLengthScale);
                 this.soAimArrowLast.Rotate(this.fAng, true);
                 bLaunched = true;
 				if (bAlternatePower)

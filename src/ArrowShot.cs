@@ -20,7 +20,7 @@ public class ArrowShot {
 	//animate
 	public float grav = -0.35f; //how quickly the gravity accelerates
 	float nextArrowAnimation=0;
-	public float arrowAnimationFPS =0.15f; //how long between animating arrows
+	public float secBetweenArrowFrames =0.15f; //how long between animating arrows
 	int arrowFrames=0;
 	int currentArrowFrame=0;
 	
@@ -105,7 +105,6 @@ public class ArrowShot {
 			switch(arrowType){
 				case ArrowType.normal:
 					arrowDmg = main.gameLevel.GetArrowDamage(ArrowType.normal, main.gameLevel.normalLevel);
-					int lev =  main.gameLevel.GetArrowLevel();
 					CreateNormalArrow();
 				break;
 				case ArrowType.fire:
@@ -401,7 +400,7 @@ public class ArrowShot {
 			return;	
 		}
 		if(main.time >= nextArrowAnimation){
-			nextArrowAnimation = main.time+arrowAnimationFPS;
+			nextArrowAnimation = main.time+secBetweenArrowFrames;
 			switch(arrowType){
 				case ArrowType.fire:
 					soArrow.ChangeFrame(630+(30*currentArrowFrame),292);
@@ -658,7 +657,7 @@ public class ArrowShot {
 			dist *=1.5f;
 		}
 		
-		int sodist = Util.Int(soArrow.trnMain.position.x);
+		int arrowX = Util.Int(soArrow.trnMain.position.x);
 		
 		for(int i=0; i<main.baddieList.Count; i++){
 				if(main.gameLevel.levelEnd){
@@ -666,17 +665,17 @@ public class ArrowShot {
 				}
 			
 			baddie = (Baddie)main.baddieList[i];
-			if(Mathf.Abs(baddie.soBaddie.trnMain.position.x - sodist)<dist){
+			if(Mathf.Abs(baddie.soBaddie.trnMain.position.x - arrowX)<dist){
 				//hit this as well
 				
-				int dmgWithLevTypeOdds =0;
+				int splashDmg =0;
 					// Other baddies take damage only from lightning. Fire and frost splash just
 					// fling them.
 					if(arrowType == ArrowType.lightning){
-						dmgWithLevTypeOdds = arrowDmg;
+						splashDmg = arrowDmg;
 				}
 				if(baddie != baddiehit){
-					baddie.Hit(dmgWithLevTypeOdds, this);
+					baddie.Hit(splashDmg, this);
 				}
 				if(baddie.boss == false){
 					main.StartCoroutine(baddie.flingCR());
@@ -710,7 +709,7 @@ public class ArrowShot {
 		float dist = 0;
 		dist = (1 + main.gameLevel.GetArrowLevel()/5f)*50;
 	
-		int sodist = Util.Int(so.trnMain.position.x);
+		int arrowX = Util.Int(so.trnMain.position.x);
 		
 		ShootArrow sa = new ShootArrow();
 		sa.Init(main);
@@ -720,7 +719,7 @@ public class ArrowShot {
 			
 			// The arrows land uniformly within ±dist of the impact x. The count is 5 unless the
 			// arrow level is 1 to 6.
-			int x = Util.Int(UnityEngine.Random.Range(sodist-dist,sodist+dist+1));
+			int x = Util.Int(UnityEngine.Random.Range(arrowX-dist,arrowX+dist+1));
 			sa.Fire(x,340,-90,100,main.gameLevel.aimArrow.soPanda,ArrowType.normal,0);
 			yield return new WaitForSeconds(0.01f);
 		}

@@ -26,7 +26,7 @@ public class BitmapFont
     BitmapFontOffset bfo = new BitmapFontOffset();
     public Transform parent;
     int i, di;
-    float w;
+    float numX;
     char c; int si;
     SpriteObject so;
     public bool destroyed;
@@ -64,7 +64,7 @@ public class BitmapFont
         if (sNum.Length > numDigits)
             sNum = sNum.Substring(0, numDigits);
         i = 0;
-        w = screenX;
+        numX = screenX;
         float totalWidth = 0;
         // Width only matters when aligning; characters other than 0 to 9 add no width here and get
         // no new glyph below.
@@ -89,11 +89,11 @@ public class BitmapFont
             }
         }
         if (textJustify == TextJustify.right)
-            w = screenX - totalWidth;
+            numX = screenX - totalWidth;
         // Centre starts half the width left of screenX; "10" is 6+14=20 wide, so it starts at
         // screenX-10.
         if (textJustify == TextJustify.center)
-            w = screenX - (totalWidth / 2);
+            numX = screenX - (totalWidth / 2);
         int ox = 0;
         int oy = 0;
         // White digits come from a second strip on the sheet, 204 across and 40 up from the
@@ -119,10 +119,10 @@ public class BitmapFont
                 case '8': soNums[i].ChangeUVMap(12, 16, 215 + ox, 130 + oy); break;
                 case '9': soNums[i].ChangeUVMap(12, 16, 228 + ox, 130 + oy); break;
             }
-            soNums[i].MoveXYScreen(w, screenY, true);
+            soNums[i].MoveXYScreen(numX, screenY, true);
             // Advances by the sprite width after the UV change, which is expected to match the
             // width table above.
-            w += soNums[i].sprMain.width;
+            numX += soNums[i].sprMain.width;
             i++;
             if (isHidden)
                 Hide();
@@ -217,8 +217,7 @@ public class BitmapFont
     {
         for (int i = 0; i < letters.Count; ++i)
         {
-            SpriteObject so = letters[i];
-            so.DestroySprite();
+            letters[i].DestroySprite();
         }
         // Sprites are destroyed before the list is cleared, so the list never holds destroyed
         // sprites.

@@ -38,23 +38,23 @@ public class ShootArrow
 			arrowFPSCompensate = 31.0f;
 	}
 
-	public void Fire(int startx, int starty, float aimAngle, float aimPower, SpriteObject soPanda, ArrowType atType, int pl)
+	public void Fire(int startx, int starty, float aimAngle, float aimPower, SpriteObject soPanda, ArrowType atType, int pandamaniaLevel)
 	{		
-		main.StartCoroutine(FireCR(startx, starty, aimAngle, aimPower, soPanda, atType, pl));
+		main.StartCoroutine(FireCR(startx, starty, aimAngle, aimPower, soPanda, atType, pandamaniaLevel));
 	}
 	
-	public void Fire(float aimAngle, float aimPower, SpriteObject soPanda, ArrowType atType, int pl)
+	public void Fire(float aimAngle, float aimPower, SpriteObject soPanda, ArrowType atType, int pandamaniaLevel)
 	{		
-		main.StartCoroutine(FireCR(-1, -1, aimAngle, aimPower, soPanda, atType, pl));
+		main.StartCoroutine(FireCR(-1, -1, aimAngle, aimPower, soPanda, atType, pandamaniaLevel));
 	}
 	
-	public void Fire(float aimAngle, float aimPower, SpriteObject soPanda, int pl)
+	public void Fire(float aimAngle, float aimPower, SpriteObject soPanda, int pandamaniaLevel)
 	{
-		Fire(aimAngle, aimPower, soPanda, main.arrowType, pl);
+		Fire(aimAngle, aimPower, soPanda, main.arrowType, pandamaniaLevel);
 	}
 
 
-	IEnumerator FireCR(int startx, int starty, float aimAngle, float aimPower, SpriteObject soPanda, ArrowType atType, int pl)
+	IEnumerator FireCR(int startx, int starty, float aimAngle, float aimPower, SpriteObject soPanda, ArrowType atType, int pandamaniaLevel)
 	{
 		float vang = aimAngle;
 		int arrows = 1;		
@@ -62,7 +62,7 @@ public class ShootArrow
 		{
 			// Volley fires volleyLevel+1 arrows, except level 6 fires 12; a charged aim triples
 			// either count.
-			arrows = (int)(main.gameLevel.volleyLevel + 1);
+			arrows = main.gameLevel.volleyLevel + 1;
 			if(main.gameLevel.volleyLevel == 6)
 			{
 				arrows = 12;
@@ -98,19 +98,19 @@ public class ShootArrow
 			{
 				vang = aimAngle + (i*2);
 			}
-			if(pl > 0)
+			if(pandamaniaLevel > 0)
 			{
-				// For pl above zero the aim is fixed; the fan spreads 38 degrees downward from 90,
-				// or 120 upward from -68.
-				if(pl <= 3 || pandamaniaPass == 1)
+				// For pandamaniaLevel above zero the aim is fixed; the fan spreads 38 degrees downward
+				// from 90, or 120 upward from -68.
+				if(pandamaniaLevel <= 3 || pandamaniaPass == 1)
 					aimAngle = 90f ;
 				else
 					aimAngle = -68f;
 				
-				if(pl <= 3 || pandamaniaPass == 1)
-					vang = aimAngle - (i*(38.0f/(float)arrows));
+				if(pandamaniaLevel <= 3 || pandamaniaPass == 1)
+					vang = aimAngle - (i*(38.0f/arrows));
 				else
-					vang = aimAngle + (i*(120.0f/(float)arrows));
+					vang = aimAngle + (i*(120.0f/arrows));
 			}
 			
 			Shoot(startx, starty, vang, aimPower, soPanda, false, atType);
