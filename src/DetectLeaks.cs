@@ -26,7 +26,7 @@ public class DetectLeaks : MonoBehaviour
             comp = Resources.FindObjectsOfTypeAll(typeof(Component)).Length;
         }
         // Black labels; these may be hard to read on dark scenes.
-        GUI.color = new Color(0, 0, 0);
+        GUI.color = Color.black;
 
         GUILayout.Label("All " + all);
         GUILayout.Label("Textures " + tex);

@@ -54,7 +54,7 @@ public class FeaturedAppScreen : MonoBehaviour
 		
 		soTint=new SpriteObject();
 		soTint.Init(main,smBackground);
-		soTint.CreateSprite("tintBG",480,320,276,45,0,0,0,18,18);
+		soTint.CreateSprite("tintBG",main.screenWidth,main.screenHeight,276,45,0,0,0,18,18);
 		soTint.RemoveAlpha(0.40f,true);
 		
 		soBackground=new SpriteObject();

@@ -27,8 +27,7 @@ public class Analytics
     /// </summary>
     public static void Log(LogEvents feEvent, bool isTimed = false)
     {
-        Dictionary<LogKeys, string> dictKeys = new Dictionary<LogKeys, string>();
-        Log(feEvent, dictKeys, isTimed);
+        Log(feEvent, new Dictionary<LogKeys, string>(), isTimed);
     }
 
     public static void Log(LogEvents feEvent, LogKeys key1, string value, bool isTimed = false)

@@ -14,7 +14,7 @@ public class GameAudio {
 	AudioClip ac;
 	SoundFX sfx;
 	AudioSource source;
-	int rndSong;
+	int iSong;
 	GameObject go;
 	
 	public void Init(Main csMain)
@@ -32,10 +32,9 @@ public class GameAudio {
 	{
 		// One empty slot per SoundFX value, indexed by the enum's int, and filled on first use. An
 		// enum value of 78 or above would go out of range.
-		for(int i=0;i<78;i++)
+		for(int i=0;i<(int)SoundFX.length;i++)
 		{
-			ac=null;
-			audioClips.Add(ac);
+			audioClips.Add(null);
 		}
 		
 	}
@@ -70,7 +69,7 @@ public class GameAudio {
 		{
 			// Each musicLevel request steps through level, level2 and menu music in turn, wrapping
 			// back to 0 after 2.
-			switch((int)rndSong)
+			switch(iSong)
 			{
 			case 0:
 				gmMusic=GameMusic.musicLevel;
@@ -83,8 +82,8 @@ public class GameAudio {
 				break;
 			}
 			
-			rndSong+=1;
-			if(rndSong>2){rndSong=0;}
+			iSong+=1;
+			if(iSong>2){iSong=0;}
 		}
 
 		if(main.bMusic)

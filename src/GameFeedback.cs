@@ -40,11 +40,11 @@ public class GameFeedback
         }
 	}
 	
-	public void ShowGold(int damage,Vector2 xy)
+	public void ShowGold(int gold,Vector2 xy)
 	{
         if (main.currentFPS > 30)
         {
-            main.StartCoroutine(ShowDamageCR(damage, xy, true));
+            main.StartCoroutine(ShowDamageCR(gold, xy, true));
         }
 	}
 
@@ -250,7 +250,7 @@ public class GameFeedback
 		
 		// Types below 11 are placed relative to the hit point. Higher values are the gold bonuses,
 		// which keep their sprite position.
-		if((int)ft<11)
+		if(ft<FeedbackType.hit30)
 		{
 			if(ft==FeedbackType.shotdown)
 			{
@@ -281,7 +281,7 @@ public class GameFeedback
 		// In HD the fixed-position types are shifted by 240,160.
 		if(main.playMode==PlayMode.HD)
 		{
-			if(((int)ft>=11) || (ft==FeedbackType.pandaMonium) || (ft==FeedbackType.pandaMonium5x))
+			if((ft>=FeedbackType.hit30) || (ft==FeedbackType.pandaMonium) || (ft==FeedbackType.pandaMonium5x))
 			{
 				spr.MoveXYInt(spr.trnMain.position.x+240,spr.trnMain.position.y+160,true);
 			}
@@ -297,7 +297,7 @@ public class GameFeedback
 	public IEnumerator AnimateFeedbackCR(SpriteObject so,FeedbackType ft,BitmapFont txtBonus1,BitmapFont txtBonus2)
 	{
 		// Types after the first three pulse before they fade.
-		if((int)ft>2)
+		if(ft>FeedbackType.excellent)
 		{
 			yield return main.StartCoroutine(PulsateCR(so,4,2,false,false));
 		}
@@ -327,7 +327,7 @@ public class GameFeedback
 		
 		// Gold bonuses are shown one at a time, and finishing one starts the next queued bonus.
 		// The queue head is removed after it has been shown.
-		if((int)ft>=11)
+		if(ft>=FeedbackType.hit30)
 		{
 			//show next gold bonus
 			main.gameLevel.goldbonusonscreen=false;
@@ -435,8 +435,8 @@ public class GameFeedback
 		so.MoveXY(xFrom,yFrom,true);
 		yield return new WaitForSeconds(0.1f); //wait for screen to draw
 		
-		fStepX=(float)(xTo-xFrom)/moveSteps;
-		fStepY=(float)(yTo-yFrom)/moveSteps;
+		fStepX=(xTo-xFrom)/moveSteps;
+		fStepY=(yTo-yFrom)/moveSteps;
 		
 		i=0;
 		while(i<moveSteps)

@@ -128,7 +128,7 @@ public class CRSpline {
 		float ub;
 		float denominator;
 		float vx;
-		float vb;
+		float vy;
 		float ux;
 		float uy;
 		float wx;
@@ -137,15 +137,15 @@ public class CRSpline {
 		float numerator2;
 		
 		vx = (p2.x - p1.x);
-		vb = (p2.y - p1.y);
+		vy = (p2.y - p1.y);
 		ux = (p4.x - p3.x);
 		uy = (p4.y - p3.y);
 		wx = (p1.x - p3.x);
 		wy = (p1.y - p3.y);
-		denominator = uy * vx - ux * vb;
-		float len1=Mathf.Sqrt(vx * vx + vb * vb);
+		denominator = uy * vx - ux * vy;
+		float len1=Mathf.Sqrt(vx * vx + vy * vy);
 		float len2=Mathf.Sqrt(ux * ux + uy * uy);
-		numerator1 = vx * ux + vb * uy;
+		numerator1 = vx * ux + vy * uy;
 		float cos1 = numerator1 / (len1 * len2);
 		if(Mathf.Abs(cos1)==1 || denominator==0)//parallel lines or a zero-length segment have no intersection point
 			return Vector3.zero;        
@@ -154,21 +154,21 @@ public class CRSpline {
 		// ub is where the two lines meet along p1 to p2, as a fraction of that segment.
 		ub = numerator2 / denominator;
 		poi.x = p1.x + (ub * vx);
-		poi.y = p1.y + (ub * vb);
+		poi.y = p1.y + (ub * vy);
 		//check whether the intersection point is in the line p1 to p2
 		vx=poi.x-p1.x;
 		ux=poi.x-p2.x;
-		vb=poi.y-p1.y;
+		vy=poi.y-p1.y;
 		uy=poi.y-p2.y;
 		// A point lies on a segment when its distances to both ends add up to the segment length,
 		// e.g. 1 + 3 on a segment of length 4.
-		float distance1 = Mathf.Sqrt(vx * vx + vb * vb) + Mathf.Sqrt(ux * ux + uy * uy);
+		float distance1 = Mathf.Sqrt(vx * vx + vy * vy) + Mathf.Sqrt(ux * ux + uy * uy);
 		//check whether the intersection point is in the line p3 to p4
 		vx=poi.x-p3.x;
 		ux=poi.x-p4.x;
-		vb=poi.y-p3.y;
+		vy=poi.y-p3.y;
 		uy=poi.y-p4.y;
-		float distance2 = Mathf.Sqrt(vx * vx + vb * vb) + Mathf.Sqrt(ux * ux + uy * uy);
+		float distance2 = Mathf.Sqrt(vx * vx + vy * vy) + Mathf.Sqrt(ux * ux + uy * uy);
 		if((Mathf.Abs(len1 - distance1)>0.01) || (Mathf.Abs(len2 - distance2)>0.01))
 			return Vector3.zero;
 		else

@@ -161,15 +161,15 @@ public class MenuScreen
 		
 		soCloud1 = new SpriteObject();
 		soCloud1.Init(main, smBackground);
-		soCloud1.CreateSprite("soCloud1", 320, 50, 0, 816, UnityEngine.Random.Range(0, 480), 50, 1);
+		soCloud1.CreateSprite("soCloud1", 320, 50, 0, 816, UnityEngine.Random.Range(0, main.screenWidth), 50, 1);
 		
 		soCloud2 = new SpriteObject();
 		soCloud2.Init(main, smBackground);
-		soCloud2.CreateSprite("soCloud2", 84, 26, 0, 874, UnityEngine.Random.Range(0, 480), 120, 1);
+		soCloud2.CreateSprite("soCloud2", 84, 26, 0, 874, UnityEngine.Random.Range(0, main.screenWidth), 120, 1);
 		
 		soCloud3 = new SpriteObject();
 		soCloud3.Init(main, smBackground);
-		soCloud3.CreateSprite("soCloud3", 84, 26, 0, 874, UnityEngine.Random.Range(0, 480), 0, 1);
+		soCloud3.CreateSprite("soCloud3", 84, 26, 0, 874, UnityEngine.Random.Range(0, main.screenWidth), 0, 1);
 		
 		smBackground.SortDrawingOrder();
 		

@@ -69,7 +69,7 @@ public class SocialPopup : MonoBehaviour
 		
 		soTint = new SpriteObject();
 		soTint.Init(main,smBackground);
-		soTint.CreateSprite("tintBG", 480,320, 493,1, 0,0, 0, 18, 18);
+		soTint.CreateSprite("tintBG", main.screenWidth,main.screenHeight, 493,1, 0,0, 0, 18, 18);
 		soTint.RemoveAlpha(.4f,true);
 		
 		soBackground = new SpriteObject();
@@ -324,9 +324,9 @@ public class SocialPopup : MonoBehaviour
         // example, a 1024-wide screen with 32 px frames and a 480 design width gives a ratio of
         // 960/480 = 2.
         float realWidth = Screen.width - main.fFrameWidth * 2;
-        float precisionWidthRatio = realWidth / main.screenWidth;
+        float widthRatio = realWidth / main.screenWidth;
         float heightRatio = (float)Screen.height / main.screenHeight;
-        GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(precisionWidthRatio, heightRatio, 1));
+        GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(widthRatio, heightRatio, 1));
 
         GUI.skin.label.alignment = TextAnchor.MiddleCenter;
         GUI.skin.label.wordWrap = true;

@@ -220,8 +220,8 @@ public class StoryScreen {
 	
 
 	
-	public void ShowStoryNumber(int num){
-		main.StartCoroutine(ShowStoryNumberCR(num));
+	public void ShowStoryNumber(int storyNumber){
+		main.StartCoroutine(ShowStoryNumberCR(storyNumber));
 	}
 	
 	public void ShowHowTo(){
@@ -229,7 +229,7 @@ public class StoryScreen {
 	}
 	
 	// have to be sure to call StartCoroutine, instead of just this
-	public IEnumerator ShowStoryNumberCR(int num){
+	public IEnumerator ShowStoryNumberCR(int storyNumber){
 		
 		Debug.Log("ShowSpriteManagers");
 		main.ShowSpriteManagers();
@@ -238,7 +238,7 @@ public class StoryScreen {
 		main.gameLevel.HideRest();
 
 
-		smBackground.material = (Material)Resources.Load("matStory" + num);
+		smBackground.material = (Material)Resources.Load("matStory" + storyNumber);
 		smBackground.renderer.material = smBackground.material;
 		
 		soBackground = new SpriteObject();
@@ -251,7 +251,7 @@ public class StoryScreen {
 		
 		yield return main.StartCoroutine(FadeInCR(soBackground));
 		
-		if (num >= 4 && num <= 7){
+		if (storyNumber >= 4 && storyNumber <= 7){
 			main.gameAudio.PlaySoundWithStop(SoundFX.choir);
 		}
 		
@@ -269,7 +269,7 @@ public class StoryScreen {
 		
 		
 		// end game story
-		if (num == 17){
+		if (storyNumber == 17){
 			main.gameAudio.StopSound();
 			main.LoadMapScreen(0);
 		}
@@ -342,10 +342,10 @@ public class StoryScreen {
 		soBackground.CreateSprite("storyScreen", 480, 320, 0, 0, 0, 0, 0);
 		soBackground.RemoveAlpha(1.0f, false);
 		
-		SpriteObject btnDone = new SpriteObject();
-		btnDone.Init(main, smBackground);
-		btnDone.CreateSprite("btnDone", 124, 48, 0, 321, 2, 274, 1);
-		btnDone.RemoveAlpha(1.0f, false);
+		SpriteObject soDone = new SpriteObject();
+		soDone.Init(main, smBackground);
+		soDone.CreateSprite("btnDone", 124, 48, 0, 321, 2, 274, 1);
+		soDone.RemoveAlpha(1.0f, false);
 		
 		// sort everything now
 		smBackground.SortDrawingOrder();
@@ -354,14 +354,14 @@ public class StoryScreen {
 		main.gameLevel.HideTowerAndPanda();	// just those
 		
 		yield return main.StartCoroutine(FadeInCR(soBackground));
-		yield return main.StartCoroutine(FadeInCR(btnDone));
+		yield return main.StartCoroutine(FadeInCR(soDone));
 		yield return new WaitForSeconds(1.0f);
 		
 		// can only proceed when they click done
 		yield return main.StartCoroutine(WaitForClickCR());
 		
-		btnDone.DestroySprite();
-		btnDone = null;
+		soDone.DestroySprite();
+		soDone = null;
 		
 		yield return main.StartCoroutine(FadeOutCR(soBackground));
 		

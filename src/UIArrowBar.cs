@@ -172,8 +172,7 @@ public class UIArrowBar {
 		if (i != 0 && arrowType == at) {
 			SelectArrow(ArrowType.normal);
 		}
-		float fDone = main.time + main.gameLevel.GetArrowRechargeTime(at, ArrowLevel(i));
-		main.StartCoroutine(RechargeCR(i, iRecharge[i], fDone));
+		main.StartCoroutine(RechargeCR(i, iRecharge[i], main.time + main.gameLevel.GetArrowRechargeTime(at, ArrowLevel(i))));
 	}
 	
 	private IEnumerator RechargeCR(int i, int iRun, float fDone) {
