@@ -8,9 +8,9 @@ using Xunit;
 // The engine stand-in is static, so tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class FirstFilesTests
+public class HelperTests
 {
-	public FirstFilesTests()
+	public HelperTests()
 	{
 		Engine.Reset();
 	}

@@ -274,7 +274,7 @@ namespace UnityEngine
 		// Coordinates outside the texture clamp to its edge.
 		public Color GetPixel(int x, int y)
 		{
-			return pixels == null ? (Color)BlankColour : (Color)pixels[Index(x, y)];
+			return pixels == null ? BlankColour : pixels[Index(x, y)];
 		}
 
 		public void SetPixel(int x, int y, Color color)

@@ -67,7 +67,7 @@ namespace UnityEngine
 		}
 
 		public static Color color { get; set; } = Color.white;
-		public static Matrix4x4 matrix { get; set; } = Matrix4x4.Identity;
+		public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 
 		public static void Label(Rect position, string text)
 		{
@@ -97,7 +97,7 @@ namespace UnityEngine
 		{
 			currentSkin = null;
 			color = Color.white;
-			matrix = Matrix4x4.Identity;
+			matrix = Matrix4x4.identity;
 		}
 
 		internal static void Reset()

@@ -200,7 +200,7 @@ namespace UnityEngine
 			return new Matrix4x4 { translation = pos, rotation = q, scale = s };
 		}
 
-		internal static Matrix4x4 Identity
+		internal static Matrix4x4 identity
 		{
 			get { return TRS(Vector3.zero, Quaternion.identity, new Vector3(1f, 1f, 1f)); }
 		}
